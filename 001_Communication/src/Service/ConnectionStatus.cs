@@ -21,6 +21,8 @@ namespace Communication.Service
         [Description("Dev_Props_State_Error")]
         Error = 5, 
         [Description("Dev_Props_State_UploadError")]
-        UploadError = 6
+        UploadError = 6,
+        [Description("Dev_Props_State_PortInvalid")]
+        PortInvalid = 7
     }
 }

@@ -6,8 +6,6 @@ using Communication.Service;
 using System.IO.Ports;
 using Communication.Pixelate;
 using System.Drawing;
-using Common.Interface;
-using Common.Logger;
 
 namespace Communication.Service
 {

@@ -5,7 +5,6 @@ using System.Management;
 using System.IO.Ports;
 using System.Diagnostics;
 using System.Threading;
-using Common.Logger;
 using System.ComponentModel;
 
 namespace Communication.Service

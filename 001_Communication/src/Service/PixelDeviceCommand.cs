@@ -15,6 +15,11 @@ namespace Communication.Service
         END_WRITE_FLASH = 67,
         END_WRITE_DATA = 99,
         SWITCH_TO_BOOT = 98,
-        WRITE_SETTINGS = 115
+        WRITE_SETTINGS = 115,
+        CLONE_MODE = 77,
+        CHANGE_SPEED_DELAY = 68,
+        CHANGE_DELAY = 100,
+        CHANGE_BRIGHTNESS = 76,
+        SET_RAINBOW_DELTA = 72
     }
 }

@@ -3,13 +3,13 @@ using System.IO;
 
 namespace Common.Collections
 {
-    public class StreamHelper
+    public static class StreamHelper
     {
         /// <summary>
         /// Reads from the current position until Read returns 0, so an empty stream gives an empty
         /// array. The input is left open.
         /// </summary>
-        public static byte[] ReadFully(Stream input)
+        public static byte[] ReadFully(this Stream input)
         {
             byte[] buffer = new byte[16 * 1024];
             using (MemoryStream ms = new MemoryStream())

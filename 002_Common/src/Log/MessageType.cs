@@ -1,0 +1,9 @@
+namespace Common.Log
+{
+    public enum MessageType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}
