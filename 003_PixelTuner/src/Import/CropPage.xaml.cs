@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Common.Imaging;
 using System.Windows.Input;
-using PixelTuner.Common;
 using PixelTuner.Properties;
 using Point = System.Windows.Point;
 using Color = System.Windows.Media.Color;

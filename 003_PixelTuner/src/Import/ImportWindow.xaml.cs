@@ -9,10 +9,8 @@ using System.Windows.Threading;
 using System.Windows.Media.Effects;
 using Common.Controls;
 using Common.Imaging;
-using Common.Mathematic;
 
 using PixelTuner.ViewModel;
-using PixelTuner.Player;
 
 namespace PixelTuner.Import
 {

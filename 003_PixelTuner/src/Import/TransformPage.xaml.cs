@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Effects;
 using Common.Imaging;
-using Common.Mathematic;
 
 namespace PixelTuner.Import
 {

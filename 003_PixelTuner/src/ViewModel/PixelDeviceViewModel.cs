@@ -8,8 +8,6 @@ using System.Windows.Input;
 using System.Windows.Resources;
 using System.IO;
 using Common.Collections;
-using Common.Models;
-using PixelTuner.Model;
 
 namespace PixelTuner.ViewModel
 {

@@ -1,0 +1,126 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using PixelTuner.Drawing;
+using Xunit;
+
+namespace PixelTuner.Tests
+{
+    /// <summary>
+    /// The picture editor's model and control (WinForms: run under Xvfb).
+    /// </summary>
+    public class AppTests
+    {
+        private class MouseDrawControl : DrawControl
+        {
+            public MouseDrawControl(ConfigurationItem configuration) : base(configuration) { }
+
+            public void Press(MouseButtons button, int x, int y)
+            {
+                OnMouseDown(new MouseEventArgs(button, 1, x, y, 0));
+            }
+        }
+
+        private static int Argb(Image image, int x, int y)
+        {
+            return ((Bitmap)image).GetPixel(x, y).ToArgb();
+        }
+
+        [Fact]
+        public void ScaledImageRoundTrip()
+        {
+            var source = new Bitmap(3, 2);
+            source.SetPixel(0, 0, Color.Red);
+            source.SetPixel(2, 1, Color.Blue);
+            var expected = (Bitmap)source.Clone();
+            var item = new ConfigurationItem(25, 84, 8);
+
+            item.SetScaledImage(source, true);
+            var scaled = item.GetScaledImage();
+
+            Assert.Equal(new[] { 3, 2 }, new[] { item.PatternLength, item.PatternLines });
+            Assert.Equal(new Size(3, 2), scaled.Size);
+            for (int x = 0; x < 3; x++)
+                for (int y = 0; y < 2; y++)
+                    Assert.Equal(expected.GetPixel(x, y).ToArgb(), Argb(scaled, x, y));
+        }
+
+        [Fact]
+        public void ScaledImageTallerThanMaxLinesIsTrimmed()
+        {
+            var item = new ConfigurationItem();
+
+            item.SetScaledImage(new Bitmap(2, ConfigurationItem.MaxPatternLines + 5), true);
+
+            Assert.Equal(ConfigurationItem.MaxPatternLines, item.PatternLines);
+            Assert.Equal(ConfigurationItem.MaxPatternLines, item.GetScaledImage().Height);
+        }
+
+        [Fact]
+        public void MousePaintsAndErasesPoints()
+        {
+            var item = new ConfigurationItem(10, 20, 8);
+            var control = new MouseDrawControl(item);
+
+            control.Press(MouseButtons.Left, 3 * 8 + 2, 2 * 8 + 5);
+            control.Press(MouseButtons.Left, 4 * 8, 2 * 8);
+            control.Press(MouseButtons.Right, 4 * 8 + 7, 2 * 8 + 7);
+
+            var scaled = item.GetScaledImage();
+            Assert.Equal(Color.White.ToArgb(), Argb(scaled, 3, 2));
+            Assert.Equal(Color.Black.ToArgb(), Argb(scaled, 4, 2));
+        }
+
+        [Fact]
+        public void PatternLinesChangedOnlyForAnotherLineCount()
+        {
+            var control = new DrawControl(new ConfigurationItem(10, 20, 8));
+            int raised = 0;
+            control.PatternLinesChanged += (s, e) => raised++;
+
+            control.Configuration = new ConfigurationItem(10, 30, 8);
+            Assert.Equal(0, raised);
+            control.Configuration = new ConfigurationItem(12, 30, 8);
+            Assert.Equal(1, raised);
+        }
+
+        [Fact]
+        public void TextButtonPlacesTextDialogImage()
+        {
+            var item = new ConfigurationItem(16, 60, 8);
+            var control = new DrawControl(item) { Dock = DockStyle.Fill };
+            var form = new Form { ClientSize = control.Size };
+            form.Controls.Add(control);
+            form.Show();
+
+            // The dialog is modal: a timer types into it and presses its place button.
+            Bitmap text = null;
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.OfType<TextDialog2>().FirstOrDefault();
+                if (dialog == null) return;
+                timer.Stop();
+                dialog.Controls.Find("boxLetters", true)[0].Text = "H";
+                ((Button)dialog.Controls.Find("boxPlaceButton", true)[0]).PerformClick();
+                text = (Bitmap)dialog.TextImage;
+            };
+            timer.Start();
+            ((Button)control.Controls.Find("boxTextButton", true)[0]).PerformClick();
+            form.Close();
+
+            // Each 6-pixel cell of the text image lit at (1, 1) becomes a white point at column x.
+            var scaled = item.GetScaledImage();
+            int lit = 0;
+            for (int x = 0; x < text.Width / 6; x++)
+                for (int y = 0; y < 16; y++)
+                {
+                    bool on = text.GetPixel(x * 6 + 1, y * 6 + 1).A > 125;
+                    lit += on ? 1 : 0;
+                    Assert.Equal((on ? Color.White : Color.Black).ToArgb(), Argb(scaled, x, y));
+                }
+            Assert.NotEqual(0, lit);
+        }
+    }
+}
