@@ -189,6 +189,7 @@ namespace PixelTuner.Styles
 			// reads it.
 			gridControl = (Grid)sender;
 			( gridControl.DataContext as FileViewModel ).InitializePlayback = new FileViewModel.InitializePlaybackDelegate( InitializePlayback );
+			InitializePlayback( (NAudioEngine)( gridControl.DataContext as FileViewModel ).SoundPlayer );
 		}
 
 		private void boxGrid_RequestBringIntoView( object sender, RequestBringIntoViewEventArgs e )

@@ -48,8 +48,8 @@ namespace PixelTuner.ViewModel
             DeviceHelper.DeviceLost += DeviceHelper_DeviceLost;
             var soundEngine = new NAudioEngine();
 
-            // InitializePlayback is a field and is still null at this point in any constructor
-            // call. A handler assigned after construction never runs for this engine.
+            // InitializePlayback is still null in the constructor; the file view calls it with
+            // this engine when it loads.
             if (InitializePlayback != null)
             {
                 InitializePlayback(soundEngine);
