@@ -1,6 +1,7 @@
 // Stand-in for the Workspace docking library, which no registry here serves: the tool panes sit in
 // tabs at the left, the documents in tabs beside them, a splitter between. Each pane is shown
-// through LayoutItemTemplateSelector and its tab shows the pane's Title.
+// through LayoutItemTemplateSelector and its tab shows the pane's Title; each document keeps a view
+// of its own, and its tab only picks which view is shown.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,23 +33,34 @@ namespace Workspace
 
         internal readonly TabControl Documents = new TabControl();
         internal readonly TabControl Anchorables = new TabControl { TabStripPlacement = Dock.Bottom };
+        private readonly ItemsControl _views = new ItemsControl
+        {
+            ItemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(Grid)))
+        };
 
         public DockingManager()
         {
-            foreach (TabControl tabs in new[] { Documents, Anchorables })
-            {
-                tabs.DisplayMemberPath = "Title";
-                tabs.SetBinding(TabControl.ContentTemplateSelectorProperty,
-                    new Binding("LayoutItemTemplateSelector") { Source = this });
-            }
+            Documents.DisplayMemberPath = Anchorables.DisplayMemberPath = "Title";
+            Documents.ContentTemplate = new DataTemplate();
+            Anchorables.SetBinding(TabControl.ContentTemplateSelectorProperty,
+                new Binding("LayoutItemTemplateSelector") { Source = this });
             Documents.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("DocumentsSource") { Source = this });
+            _views.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("DocumentsSource") { Source = this });
+            _views.SetBinding(ItemsControl.ItemTemplateSelectorProperty,
+                new Binding("LayoutItemTemplateSelector") { Source = this });
+            _views.ItemContainerGenerator.StatusChanged += (s, e) => ShowActiveView();
+            Documents.SelectionChanged += (s, e) => ShowActiveView();
             Documents.SetBinding(Selector.SelectedItemProperty,
                 new Binding("ActiveContent") { Source = this, Mode = BindingMode.TwoWay });
             Anchorables.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("AnchorablesSource") { Source = this });
 
             GridSplitter splitter = new GridSplitter { Width = 5, HorizontalAlignment = HorizontalAlignment.Stretch };
             Grid.SetColumn(splitter, 1);
-            Grid.SetColumn(Documents, 2);
+            DockPanel.SetDock(Documents, Dock.Top);
+            DockPanel documents = new DockPanel();
+            documents.Children.Add(Documents);
+            documents.Children.Add(_views);
+            Grid.SetColumn(documents, 2);
 
             Grid grid = new Grid();
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(300) });
@@ -56,7 +68,7 @@ namespace Workspace
             grid.ColumnDefinitions.Add(new ColumnDefinition());
             grid.Children.Add(Anchorables);
             grid.Children.Add(splitter);
-            grid.Children.Add(Documents);
+            grid.Children.Add(documents);
             Content = grid;
         }
 
@@ -82,6 +94,18 @@ namespace Workspace
         {
             get { return (DataTemplateSelector)GetValue(LayoutItemTemplateSelectorProperty); }
             set { SetValue(LayoutItemTemplateSelectorProperty, value); }
+        }
+
+        private void ShowActiveView()
+        {
+            foreach (object item in _views.Items)
+            {
+                UIElement view = _views.ItemContainerGenerator.ContainerFromItem(item) as UIElement;
+                if (view != null)
+                {
+                    view.Visibility = item == Documents.SelectedItem ? Visibility.Visible : Visibility.Collapsed;
+                }
+            }
         }
 
         /// <summary>
