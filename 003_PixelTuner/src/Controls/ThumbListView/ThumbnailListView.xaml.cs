@@ -87,7 +87,7 @@ namespace PixelTuner.Controls.ThumbListView
 				MessageBox.Show(errorHandling.ToString());
 			}
 			// The library is refreshed once after all files, even when every import was cancelled.
-			imagesModel.RefreshImagesCollection(Properties.Settings.Default.LineHeight);
+			imagesView.Dispatcher.Invoke(new Action(() => imagesModel.RefreshImagesCollection(Properties.Settings.Default.LineHeight)));
 			imagesView.Dispatcher.Invoke(new Action(() => imagesView.Focus()));
 		}
 
@@ -327,6 +327,7 @@ namespace PixelTuner.Controls.ThumbListView
 				System.Drawing.Image img = System.Drawing.Image.FromFile(selItem.FullName);
 				if (null != img)
 				{
+					img.Dispose();
 					Import.ImportWindow win = new Import.ImportWindow(selItem.ImageSource);
 					win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 					win.Owner = Application.Current.MainWindow;
