@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace Common.Controls
@@ -15,7 +16,9 @@ namespace Common.Controls
     /// (StartTime - Start) seconds times UnitSize pixels from the left and is (EndTime -
     /// StartTime) seconds times UnitSize pixels wide. Each item is shown by ItemTemplate in a
     /// ContentPresenter whose DataContext is the item, so a hit test finds the item; the empty
-    /// parts of the line keep the control's own DataContext.
+    /// parts of the line keep the control's own DataContext. The control's Width follows the end
+    /// of its last item (at least MinWidth), and the left button drags an item in AnchorStep
+    /// steps without passing its neighbours or Start.
     /// </summary>
     public class TimeLineControl : Panel
     {
@@ -29,13 +32,29 @@ namespace Common.Controls
         /// Pixels per second.
         /// </summary>
         public static readonly DependencyProperty UnitSizeProperty = DependencyProperty.Register("UnitSize",
-            typeof(double), typeof(TimeLineControl), new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
+            typeof(double), typeof(TimeLineControl), new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsMeasure, OnLayoutChanged));
 
         /// <summary>
         /// The time at the control's left edge.
         /// </summary>
         public static readonly DependencyProperty StartProperty = DependencyProperty.Register("Start",
-            typeof(DateTime?), typeof(TimeLineControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsMeasure));
+            typeof(DateTime?), typeof(TimeLineControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsMeasure, OnLayoutChanged));
+
+        /// <summary>
+        /// Milliseconds a drag moves or stretches an item by, in whole steps.
+        /// </summary>
+        public static readonly DependencyProperty AnchorStepProperty = DependencyProperty.Register("AnchorStep",
+            typeof(int), typeof(TimeLineControl), new PropertyMetadata(100));
+
+        /// <summary>
+        /// Pixels from an item's edge within which a press stretches that end.
+        /// </summary>
+        private const double EdgeSize = 4;
+
+        private ITimeLineDataItem _dragItem;
+        private TimeLineAction _dragAction;
+        private double _dragX;
+        private DateTime _dragStart, _dragEnd;
 
         private readonly List<INotifyPropertyChanged> _watched = new List<INotifyPropertyChanged>();
         private INotifyCollectionChanged _collection;
@@ -69,6 +88,27 @@ namespace Common.Controls
             set { SetValue(StartProperty, value); }
         }
 
+        public int AnchorStep
+        {
+            get { return (int)GetValue(AnchorStepProperty); }
+            set { SetValue(AnchorStepProperty, value); }
+        }
+
+        private static void OnLayoutChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((TimeLineControl)d).UpdateWidth();
+        }
+
+        /// <summary>
+        /// Keeps Width at the end of the last item, or MinWidth when that is larger, so a scroll
+        /// area around the line grows with it.
+        /// </summary>
+        private void UpdateWidth()
+        {
+            double end = Children.Cast<UIElement>().Select(c => ItemRect(c, 0).Right).DefaultIfEmpty(0).Max();
+            Width = Math.Max(MinWidth, end);
+        }
+
         private static void OnItemsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = (TimeLineControl)d;
@@ -86,6 +126,7 @@ namespace Common.Controls
         private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             InvalidateMeasure();
+            UpdateWidth();
         }
 
         /// <summary>
@@ -108,6 +149,7 @@ namespace Common.Controls
                     _watched.Add(notifying);
                 }
             }
+            UpdateWidth();
         }
 
         /// <summary>
@@ -149,6 +191,85 @@ namespace Common.Controls
                 child.Arrange(ItemRect(child, finalSize.Height));
             }
             return finalSize;
+        }
+
+        /// <summary>
+        /// A press near an item's left or right edge stretches that end; elsewhere on the item it
+        /// moves the whole item.
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            double x = e.GetPosition(this).X;
+            foreach (UIElement child in Children)
+            {
+                Rect rect = ItemRect(child, 0);
+                var item = (ITimeLineDataItem)((ContentPresenter)child).Content;
+                if (x < rect.Left || x > rect.Right || item.StartTime == null || item.EndTime == null) continue;
+                _dragAction = x - rect.Left <= EdgeSize ? TimeLineAction.StretchStart
+                    : rect.Right - x <= EdgeSize ? TimeLineAction.StretchEnd : TimeLineAction.Move;
+                _dragItem = item;
+                _dragX = x;
+                _dragStart = item.StartTime.Value;
+                _dragEnd = item.EndTime.Value;
+                CaptureMouse();
+                return;
+            }
+        }
+
+        /// <summary>
+        /// The mouse's travel since the press, in whole anchor steps, is applied to the item's
+        /// times as they were at the press; the item keeps one step of length (or its own, when
+        /// shorter) and stays between the end of the item before it (or Start) and the start of
+        /// the item after it.
+        /// </summary>
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            if (_dragItem == null || !IsMouseCaptured || AnchorStep <= 0 || UnitSize <= 0) return;
+            TimeSpan step = TimeSpan.FromMilliseconds(AnchorStep);
+            double steps = Math.Round((e.GetPosition(this).X - _dragX) / UnitSize * 1000 / AnchorStep);
+            TimeSpan delta = TimeSpan.FromMilliseconds(steps * AnchorStep);
+
+            var items = Items.OfType<ITimeLineDataItem>().ToList();
+            int index = items.IndexOf(_dragItem);
+            DateTime lower = (index > 0 ? items[index - 1].EndTime : Start) ?? DateTime.MinValue;
+            DateTime upper = (index < items.Count - 1 ? items[index + 1].StartTime : null) ?? DateTime.MaxValue;
+
+            DateTime start = _dragStart, end = _dragEnd;
+            TimeSpan minimum = _dragEnd - _dragStart < step ? _dragEnd - _dragStart : step;
+            switch (_dragAction)
+            {
+                case TimeLineAction.Move:
+                    TimeSpan length = _dragEnd - _dragStart;
+                    start = delta < TimeSpan.Zero && _dragStart - lower < -delta ? lower
+                        : delta > TimeSpan.Zero && upper - _dragEnd < delta ? upper - length
+                        : _dragStart + delta;
+                    end = start + length;
+                    break;
+                case TimeLineAction.StretchStart:
+                    start = delta < TimeSpan.Zero && _dragStart - lower < -delta ? lower : _dragStart + delta;
+                    if (_dragEnd - start < minimum) start = _dragEnd - minimum;
+                    break;
+                case TimeLineAction.StretchEnd:
+                    end = delta > TimeSpan.Zero && upper - _dragEnd < delta ? upper : _dragEnd + delta;
+                    if (end - _dragStart < minimum) end = _dragStart + minimum;
+                    break;
+            }
+            if (_dragItem.StartTime != start) _dragItem.StartTime = start;
+            if (_dragItem.EndTime != end) _dragItem.EndTime = end;
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            if (_dragItem != null) ReleaseMouseCapture();
+        }
+
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+            _dragItem = null;
         }
     }
 }
