@@ -28,6 +28,11 @@ namespace Toolkit
 
         private readonly TextBox _text = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
 
+        /// <summary>
+        /// Set while the text and the value follow each other, so neither rewrites the other.
+        /// </summary>
+        private bool _following;
+
         public DoubleUpDown()
         {
             RepeatButton up = new RepeatButton { Content = "\u25B2", FontSize = 6, Width = 16 };
@@ -49,6 +54,7 @@ namespace Toolkit
             grid.Children.Add(down);
             Content = grid;
 
+            _text.TextChanged += text_TextChanged;
             _text.LostKeyboardFocus += (s, e) => Commit();
             _text.PreviewKeyDown += text_PreviewKeyDown;
 
@@ -94,13 +100,28 @@ namespace Toolkit
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             DoubleUpDown box = (DoubleUpDown)d;
-            box.ShowValue();
+            if (!box._following) box.ShowValue();
             box.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
         }
 
         private void ShowValue()
         {
+            _following = true;
             _text.Text = Value.HasValue ? Value.Value.ToString(CultureInfo.CurrentCulture) : "";
+            _following = false;
+        }
+
+        /// <summary>
+        /// The value follows the text as it is typed; text that is no number, or none, leaves the
+        /// last value, and the text stays as typed.
+        /// </summary>
+        private void text_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            double number;
+            if (_following || !double.TryParse(_text.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out number)) return;
+            _following = true;
+            SetCurrentValue(ValueProperty, number);
+            _following = false;
         }
 
         /// <summary>

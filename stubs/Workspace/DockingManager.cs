@@ -1,6 +1,7 @@
 // Stand-in for the Workspace docking library, which no registry here serves: the tool panes sit in
 // tabs at the left, the documents in tabs beside them, a splitter between. Each pane is shown
-// through LayoutItemTemplateSelector and its tab shows the pane's Title; each document keeps a view
+// through LayoutItemTemplateSelector; a tool pane's tab shows its Title and a document's tab its
+// FileName (so it follows Open, Save as and changes); each document keeps a view
 // of its own, and its tab only picks which view is shown.
 using System.Collections;
 using System.Collections.Generic;
@@ -40,7 +41,8 @@ namespace Workspace
 
         public DockingManager()
         {
-            Documents.DisplayMemberPath = Anchorables.DisplayMemberPath = "Title";
+            Documents.DisplayMemberPath = "FileName";
+            Anchorables.DisplayMemberPath = "Title";
             Documents.ContentTemplate = new DataTemplate();
             Anchorables.SetBinding(TabControl.ContentTemplateSelectorProperty,
                 new Binding("LayoutItemTemplateSelector") { Source = this });

@@ -11,7 +11,7 @@ namespace Common.Controls
     /// <summary>
     /// A cropping frame over an element: the part outside the frame is covered with Fill, and the
     /// frame is resized by its corner thumbs or moved with SetPosition. Coordinates are in the
-    /// adorned element's units.
+    /// adorned element's units; when the element's size changes, the frame is scaled with it.
     /// </summary>
     public class CroppingAdorner : Adorner
     {
@@ -19,12 +19,14 @@ namespace Common.Controls
         private readonly VisualCollection _visuals;
         private readonly Thumb[] _thumbs = new Thumb[4];
         private Rect _clip;
+        private Size _size;
         private Brush _fill = new SolidColorBrush(Color.FromArgb(110, 0, 0, 0));
 
         public CroppingAdorner(UIElement adornedElement, Rect clippingRectangle)
             : base(adornedElement)
         {
             _clip = clippingRectangle;
+            _size = adornedElement.RenderSize;
             _visuals = new VisualCollection(this);
             // Order: top-left, top-right, bottom-left, bottom-right; each thumb moves the edges
             // of its corner.
@@ -47,7 +49,27 @@ namespace Common.Controls
 
         public Rect ClippingRectangle
         {
-            get { return _clip; }
+            get { return Frame; }
+        }
+
+        /// <summary>
+        /// The frame in the element's current units, kept inside the element.
+        /// </summary>
+        private Rect Frame
+        {
+            get
+            {
+                Size size = AdornedElement.RenderSize;
+                if (size.Width <= 0 || size.Height <= 0) return _clip;
+                if (_size != size && _size.Width > 0 && _size.Height > 0)
+                {
+                    double sx = size.Width / _size.Width, sy = size.Height / _size.Height;
+                    _clip = new Rect(_clip.X * sx, _clip.Y * sy, _clip.Width * sx, _clip.Height * sy);
+                }
+                _size = size;
+                Rect inside = Rect.Intersect(_clip, new Rect(size));
+                return _clip = inside.IsEmpty ? new Rect(size) : inside;
+            }
         }
 
         /// <summary>
@@ -69,9 +91,10 @@ namespace Common.Controls
         public void SetPosition(double dx, double dy)
         {
             Size size = AdornedElement.RenderSize;
-            double left = Math.Max(0, Math.Min(size.Width - _clip.Width, _clip.Left + dx));
-            double top = Math.Max(0, Math.Min(size.Height - _clip.Height, _clip.Top + dy));
-            SetClip(new Rect(left, top, _clip.Width, _clip.Height));
+            Rect frame = Frame;
+            double left = Math.Max(0, Math.Min(size.Width - frame.Width, frame.Left + dx));
+            double top = Math.Max(0, Math.Min(size.Height - frame.Height, frame.Top + dy));
+            SetClip(new Rect(left, top, frame.Width, frame.Height));
         }
 
         /// <summary>
@@ -80,7 +103,8 @@ namespace Common.Controls
         public BitmapSource BpsCrop()
         {
             Size size = AdornedElement.RenderSize;
-            var frame = new Int32Rect((int)Math.Round(_clip.Left), (int)Math.Round(_clip.Top), (int)Math.Round(_clip.Width), (int)Math.Round(_clip.Height));
+            Rect clip = Frame;
+            var frame = new Int32Rect((int)Math.Round(clip.Left), (int)Math.Round(clip.Top), (int)Math.Round(clip.Width), (int)Math.Round(clip.Height));
             frame.Width = Math.Min(frame.Width, (int)size.Width - frame.X);
             frame.Height = Math.Min(frame.Height, (int)size.Height - frame.Y);
             if (frame.Width <= 0 || frame.Height <= 0) return null;
@@ -104,10 +128,11 @@ namespace Common.Controls
         private void Resize(double dLeft, double dTop, double dRight, double dBottom)
         {
             Size size = AdornedElement.RenderSize;
-            double left = Math.Max(0, Math.Min(_clip.Right - ThumbSize, _clip.Left + dLeft));
-            double top = Math.Max(0, Math.Min(_clip.Bottom - ThumbSize, _clip.Top + dTop));
-            double right = Math.Min(size.Width, Math.Max(left + ThumbSize, _clip.Right + dRight));
-            double bottom = Math.Min(size.Height, Math.Max(top + ThumbSize, _clip.Bottom + dBottom));
+            Rect clip = Frame;
+            double left = Math.Max(0, Math.Min(clip.Right - ThumbSize, clip.Left + dLeft));
+            double top = Math.Max(0, Math.Min(clip.Bottom - ThumbSize, clip.Top + dTop));
+            double right = Math.Min(size.Width, Math.Max(left + ThumbSize, clip.Right + dRight));
+            double bottom = Math.Min(size.Height, Math.Max(top + ThumbSize, clip.Bottom + dBottom));
             SetClip(new Rect(left, top, right - left, bottom - top));
         }
 
@@ -122,17 +147,18 @@ namespace Common.Controls
         protected override void OnRender(DrawingContext drawingContext)
         {
             var outside = new CombinedGeometry(GeometryCombineMode.Exclude,
-                new RectangleGeometry(new Rect(AdornedElement.RenderSize)), new RectangleGeometry(_clip));
+                new RectangleGeometry(new Rect(AdornedElement.RenderSize)), new RectangleGeometry(Frame));
             drawingContext.DrawGeometry(_fill, null, outside);
             drawingContext.DrawRectangle(null, new Pen(Brushes.White, 1), _clip);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
+            Rect frame = Frame;
             for (int i = 0; i < 4; i++)
             {
-                double x = i % 2 == 1 ? _clip.Right : _clip.Left;
-                double y = i >= 2 ? _clip.Bottom : _clip.Top;
+                double x = i % 2 == 1 ? frame.Right : frame.Left;
+                double y = i >= 2 ? frame.Bottom : frame.Top;
                 _thumbs[i].Arrange(new Rect(x - ThumbSize / 2, y - ThumbSize / 2, ThumbSize, ThumbSize));
             }
             return finalSize;

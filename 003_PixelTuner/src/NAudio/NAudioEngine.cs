@@ -167,6 +167,8 @@ namespace NAudio
             RaisePropertyChanged("CanPlay");
             RaisePropertyChanged("CanPause");
             RaisePropertyChanged("CanStop");
+            // Commands bound to the engine ask CanExecute again at once, not at the next input.
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
         }
 
         /// <summary>
