@@ -146,10 +146,11 @@ namespace Common.Controls
 
         protected override void OnRender(DrawingContext drawingContext)
         {
+            Rect frame = Frame;
             var outside = new CombinedGeometry(GeometryCombineMode.Exclude,
-                new RectangleGeometry(new Rect(AdornedElement.RenderSize)), new RectangleGeometry(Frame));
+                new RectangleGeometry(new Rect(AdornedElement.RenderSize)), new RectangleGeometry(frame));
             drawingContext.DrawGeometry(_fill, null, outside);
-            drawingContext.DrawRectangle(null, new Pen(Brushes.White, 1), _clip);
+            drawingContext.DrawRectangle(null, new Pen(Brushes.White, 1), frame);
         }
 
         protected override Size ArrangeOverride(Size finalSize)

@@ -236,24 +236,24 @@ namespace Common.Controls
             DateTime lower = (index > 0 ? items[index - 1].EndTime : Start) ?? DateTime.MinValue;
             DateTime upper = (index < items.Count - 1 ? items[index + 1].StartTime : null) ?? DateTime.MaxValue;
 
-            DateTime start = _dragStart, end = _dragEnd;
-            TimeSpan minimum = _dragEnd - _dragStart < step ? _dragEnd - _dragStart : step;
+            // Each end moved by delta, stopped at the neighbour it moves towards.
+            DateTime start = delta < TimeSpan.Zero && _dragStart - lower < -delta ? lower : _dragStart + delta;
+            DateTime end = delta > TimeSpan.Zero && upper - _dragEnd < delta ? upper : _dragEnd + delta;
+            TimeSpan length = _dragEnd - _dragStart;
+            TimeSpan minimum = length < step ? length : step;
             switch (_dragAction)
             {
                 case TimeLineAction.Move:
-                    TimeSpan length = _dragEnd - _dragStart;
-                    start = delta < TimeSpan.Zero && _dragStart - lower < -delta ? lower
-                        : delta > TimeSpan.Zero && upper - _dragEnd < delta ? upper - length
-                        : _dragStart + delta;
-                    end = start + length;
+                    if (delta > TimeSpan.Zero) start = end - length;
+                    else end = start + length;
                     break;
                 case TimeLineAction.StretchStart:
-                    start = delta < TimeSpan.Zero && _dragStart - lower < -delta ? lower : _dragStart + delta;
-                    if (_dragEnd - start < minimum) start = _dragEnd - minimum;
+                    end = _dragEnd;
+                    if (end - start < minimum) start = end - minimum;
                     break;
                 case TimeLineAction.StretchEnd:
-                    end = delta > TimeSpan.Zero && upper - _dragEnd < delta ? upper : _dragEnd + delta;
-                    if (end - _dragStart < minimum) end = _dragStart + minimum;
+                    start = _dragStart;
+                    if (end - start < minimum) end = start + minimum;
                     break;
             }
             if (_dragItem.StartTime != start) _dragItem.StartTime = start;
