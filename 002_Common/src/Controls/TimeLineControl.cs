@@ -47,6 +47,12 @@ namespace Common.Controls
             typeof(int), typeof(TimeLineControl), new PropertyMetadata(100));
 
         /// <summary>
+        /// Raised once when a drag ends with the item's StartTime or EndTime changed.
+        /// </summary>
+        public static readonly RoutedEvent ItemDraggedEvent = EventManager.RegisterRoutedEvent("ItemDragged",
+            RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TimeLineControl));
+
+        /// <summary>
         /// Pixels from an item's edge within which a press stretches that end.
         /// </summary>
         private const double EdgeSize = 4;
@@ -62,6 +68,12 @@ namespace Common.Controls
         public TimeLineControl()
         {
             Background = Brushes.Transparent;
+        }
+
+        public event RoutedEventHandler ItemDragged
+        {
+            add { AddHandler(ItemDraggedEvent, value); }
+            remove { RemoveHandler(ItemDraggedEvent, value); }
         }
 
         public IEnumerable Items
@@ -269,7 +281,10 @@ namespace Common.Controls
         protected override void OnLostMouseCapture(MouseEventArgs e)
         {
             base.OnLostMouseCapture(e);
+            ITimeLineDataItem item = _dragItem;
             _dragItem = null;
+            if (item != null && (item.StartTime != _dragStart || item.EndTime != _dragEnd))
+                RaiseEvent(new RoutedEventArgs(ItemDraggedEvent, this));
         }
     }
 }

@@ -20,6 +20,11 @@ namespace PixelTuner.Styles
 				control.Width = control.MinWidth = timelineGrid.ActualWidth - 26;
 			}
 		}
+		private void TimeLine_ItemDragged( object sender, RoutedEventArgs e )
+		{
+			// A dragged item changed its times: mark its line changed, as the item dialogs do.
+			((ViewModel.TimeLineViewModel)((FrameworkElement)sender).DataContext).IsChanged = true;
+		}
 		#region method
 
 		/// <summary> 子要素へのPreviewMouseLeftButtonDownをキャプチャさせないイベントハンドラです</summary>
