@@ -145,6 +145,50 @@ namespace PixelTuner.Tests
             Assert.Empty(list);
         }
 
+        /// <summary>
+        /// Holds a name and converts to any other Named type by copying it.
+        /// </summary>
+        private class Named : IConvertible
+        {
+            public string Name;
+
+            public object ToType(Type conversionType, IFormatProvider provider)
+            {
+                var converted = (Named)Activator.CreateInstance(conversionType);
+                converted.Name = Name;
+                return converted;
+            }
+
+            public TypeCode GetTypeCode() { return TypeCode.Object; }
+            public bool ToBoolean(IFormatProvider provider) { throw new InvalidCastException(); }
+            public byte ToByte(IFormatProvider provider) { throw new InvalidCastException(); }
+            public char ToChar(IFormatProvider provider) { throw new InvalidCastException(); }
+            public DateTime ToDateTime(IFormatProvider provider) { throw new InvalidCastException(); }
+            public decimal ToDecimal(IFormatProvider provider) { throw new InvalidCastException(); }
+            public double ToDouble(IFormatProvider provider) { throw new InvalidCastException(); }
+            public short ToInt16(IFormatProvider provider) { throw new InvalidCastException(); }
+            public int ToInt32(IFormatProvider provider) { throw new InvalidCastException(); }
+            public long ToInt64(IFormatProvider provider) { throw new InvalidCastException(); }
+            public sbyte ToSByte(IFormatProvider provider) { throw new InvalidCastException(); }
+            public float ToSingle(IFormatProvider provider) { throw new InvalidCastException(); }
+            public string ToString(IFormatProvider provider) { return Name; }
+            public ushort ToUInt16(IFormatProvider provider) { throw new InvalidCastException(); }
+            public uint ToUInt32(IFormatProvider provider) { throw new InvalidCastException(); }
+            public ulong ToUInt64(IFormatProvider provider) { throw new InvalidCastException(); }
+        }
+
+        private class Stored : Named { }
+
+        private class Shown : Named { }
+
+        [Fact]
+        public void DelegatedListEnumeratesItemsAsTheTargetType()
+        {
+            var list = new DelegatedIList<Stored, Shown>(new System.Collections.ArrayList { new Stored { Name = "a" }, new Stored { Name = "b" } });
+
+            Assert.Equal(new[] { "a", "b" }, list.Cast<Shown>().Select(item => item.Name));
+        }
+
         [Fact]
         public void EnumHelperReadsTheDescription()
         {

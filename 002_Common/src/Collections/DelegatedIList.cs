@@ -7,7 +7,8 @@ namespace Common.Collections
 {
     /// <summary>
     /// Presents a list of SourceT items as TargetT items. Stored values are converted to SourceT,
-    /// the indexer getter converts back, and positions match the underlying list one to one.
+    /// the indexer getter, enumeration and CopyTo convert back, and positions match the
+    /// underlying list one to one.
     /// </summary>
     public class DelegatedIList<SourceT, TargetT> : IList
         where SourceT : class, IConvertible, new()
@@ -24,12 +25,12 @@ namespace Common.Collections
         #region ICollection implementation
         public IEnumerator GetEnumerator()
         {
-            return _listToDelegateTo.GetEnumerator();
+            return _listToDelegateTo.Cast<object>().Select(item => Convert.ChangeType(item as SourceT, typeof(TargetT))).GetEnumerator();
         }
 
         public void CopyTo(Array array, int index)
         {
-            _listToDelegateTo.CopyTo(array, index);
+            this.Cast<object>().ToArray().CopyTo(array, index);
         }
 
         public int Count
