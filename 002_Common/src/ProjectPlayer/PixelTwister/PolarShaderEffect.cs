@@ -48,12 +48,15 @@ namespace Common.ProjectPlayer.PixelTwister
 			UpdateShaderValue(InputProperty);
 
 			// Property callbacks fire only when a value changes, so these calls push the current
-			// defaults into registers c0 to c4 once.
+			// defaults into registers c0 to c7 once.
 			UpdateShaderValue(TilingXProperty);
 			UpdateShaderValue(DotProperty);
 			UpdateShaderValue(DashProperty);
 			UpdateShaderValue(ArcPositionProperty);
 			UpdateShaderValue(ArcLengthProperty);
+			UpdateShaderValue(MinimalIntensityProperty);
+			UpdateShaderValue(PoiWidthProperty);
+			UpdateShaderValue(ClampValueProperty);
 		}
 
         #region "Зависимости компонентов"
