@@ -413,6 +413,8 @@ namespace PixelTuner.Import
         private void boxCancelOther_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             ResetGrayscaleControls();
+            ApplyMonoInvert();
+            UpdatePreview();
         }
         
         private bool IsGrayscaleDefault()

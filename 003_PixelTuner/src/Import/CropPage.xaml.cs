@@ -192,7 +192,7 @@ namespace PixelTuner.Import
 		{
 			_lastMousePosition = e.GetPosition((IInputElement)sender);
 			_isMouseMoves = true;
-			Mouse.Capture((IInputElement)boxImage, CaptureMode.None);
+			Mouse.Capture((IInputElement)boxImage, CaptureMode.Element);
 
 		}
 
@@ -254,6 +254,8 @@ namespace PixelTuner.Import
             var aRatio = (double)(croppedImgFrame.Width) / (double)(croppedImgFrame.Height);
 
             ResizedImageGDI = ImageHelper.ResizeImage(croppedImgFrame, (int)Math.Round(ResizeHeightValue * aRatio), ResizeHeightValue);
+            imageBmp.Dispose();
+            croppedImgFrame.Dispose();
             ResizedImage = ImageHelper.BitmapImageFromBitmap(ResizedImageGDI);
         }
         #endregion

@@ -223,7 +223,7 @@ namespace PixelTuner.Import
             this._isMouseMoves = true;
             // Capturing the picture keeps move and up events coming while the pointer leaves it
             // during a drag.
-            Mouse.Capture(this.boxImage, CaptureMode.None);
+            Mouse.Capture(this.boxImage, CaptureMode.Element);
         }
 
         /// <summary>
@@ -292,6 +292,8 @@ namespace PixelTuner.Import
             double ratio = (double)croppedImage.Width / croppedImage.Height;
 
             this._resizedImageGDI = ImageHelper.ResizeImage(croppedImage, (int)System.Math.Round(this.ResizeHeightValue * ratio), this.ResizeHeightValue);
+            originalImage.Dispose();
+            croppedImage.Dispose();
 
             this.Close();
         }

@@ -83,7 +83,7 @@ namespace PixelTuner.Import
                 if (currentPage != null && currentPage.Result != null)
                 {
                     // The player model takes a file, so the result is written to a temp file as
-                    // BMP.
+                    // BMP, deleted once the model has read it whole.
                     string tempFile = System.IO.Path.GetTempFileName();
 
                     var data = ImageHelper.BitmapImageToBytes<BmpBitmapEncoder>(currentPage.Result);
@@ -92,6 +92,7 @@ namespace PixelTuner.Import
 
                     this.ProjectPlayerModel.DisplayModel = new TimeLineItemViewModel(
                         new System.IO.FileInfo(tempFile));
+                    System.IO.File.Delete(tempFile);
 
                     RaisePropertyChanged("ProjectPlayerModel");
                 }
