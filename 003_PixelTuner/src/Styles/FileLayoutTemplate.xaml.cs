@@ -84,7 +84,7 @@ namespace PixelTuner.Styles
 				altHold = true;
 				e.Handled = true;
 			}
-			if( e.SystemKey == Key.LeftShift || e.SystemKey == Key.RightShift )
+			if( e.Key == Key.LeftShift || e.Key == Key.RightShift || e.SystemKey == Key.LeftShift || e.SystemKey == Key.RightShift )
 			{
 				shiftHold = true;
 				e.Handled = true;
@@ -152,10 +152,9 @@ namespace PixelTuner.Styles
 
 		#region Playback
 		/// <summary>再生ボタンのスタイルをセットアップします。</summary>
-		public void InitializePlayback( NAudioEngine soundEngine )
+		public void InitializePlayback( Grid gridControl, NAudioEngine soundEngine )
 		{
-			// Does nothing until Grid_Loaded has stored the grid; any named part that is not found
-			// is skipped.
+			// Works on the given document's grid; any named part that is not found is skipped.
 			if( gridControl != null )
 			{
 				Button playButton = gridControl.FindName( "boxPlayButton" ) as Button;
@@ -182,14 +181,13 @@ namespace PixelTuner.Styles
 		}
 		#endregion //Playback
 
-		private Grid gridControl;
 		private void Grid_Loaded( object sender, RoutedEventArgs e )
 		{
-			// The grid is stored before the delegate is handed over, since InitializePlayback
-			// reads it.
-			gridControl = (Grid)sender;
-			( gridControl.DataContext as FileViewModel ).InitializePlayback = new FileViewModel.InitializePlaybackDelegate( InitializePlayback );
-			InitializePlayback( (NAudioEngine)( gridControl.DataContext as FileViewModel ).SoundPlayer );
+			// This code-behind is shared by every document's grid, so the delegate handed over
+			// keeps the grid of its own document.
+			Grid gridControl = (Grid)sender;
+			( gridControl.DataContext as FileViewModel ).InitializePlayback = new FileViewModel.InitializePlaybackDelegate( soundEngine => InitializePlayback( gridControl, soundEngine ) );
+			InitializePlayback( gridControl, (NAudioEngine)( gridControl.DataContext as FileViewModel ).SoundPlayer );
 		}
 
 		private void boxGrid_RequestBringIntoView( object sender, RequestBringIntoViewEventArgs e )

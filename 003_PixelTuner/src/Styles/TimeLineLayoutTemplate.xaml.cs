@@ -17,7 +17,7 @@ namespace PixelTuner.Styles
 			foreach( Common.Controls.TimeLineControl control in timelineList )
 			{
 				//アイテムの余白を確保する
-				control.Width = control.MinWidth = timelineGrid.ActualWidth - 26;
+				control.Width = control.MinWidth = System.Math.Max( 0, timelineGrid.ActualWidth - 26 );
 			}
 		}
 		private void TimeLine_ItemDragged( object sender, RoutedEventArgs e )
