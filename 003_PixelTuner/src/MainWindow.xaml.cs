@@ -146,10 +146,13 @@ namespace PixelTuner {
 			List<FileViewModel> openFiles = new List<FileViewModel>(RootViewModel.This.Files);
 			foreach (var item in openFiles) {
 				// Every file is tried even after one refuses, and a single refusal cancels the
-				// window close; settings are saved and seeking stopped regardless.
+				// window close; settings are saved regardless, and seeking starts again below.
 				if (!RootViewModel.This.Close(item)) {
 					e.Cancel = true;
 				}
+			}
+			if (e.Cancel) {
+				DeviceHelper.StartSeeking();
 			}
         }
 
