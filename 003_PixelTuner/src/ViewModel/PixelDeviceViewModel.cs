@@ -381,6 +381,13 @@ namespace PixelTuner.ViewModel
 				                  		// array; WriteFirmware runs off the UI thread.
 				                  		Device.WriteFirmware(new List<byte>(binaryData));
 				                  	};
+				sWorker.RunWorkerCompleted += (x, e) =>
+				                  	{
+				                  		// A failed write is shown once the worker ends; the worker can be
+				                  		// started off the UI thread, so the message goes through the dispatcher.
+				                  		if (e.Error != null)
+				                  			Application.Current.Dispatcher.Invoke(new Action(() => MessageBox.Show(e.Error.Message, Application.Current.MainWindow.Title)));
+				                  	};
 
 				sWorker.RunWorkerAsync();
 
@@ -388,7 +395,7 @@ namespace PixelTuner.ViewModel
 			catch (System.Exception ex)
 			{
 				// Only catches failures before the worker starts; exceptions thrown inside DoWork
-				// are not shown here.
+				// are shown by the RunWorkerCompleted handler.
 				MessageBox.Show(ex.Message, Application.Current.MainWindow.Title);
 			}
 
@@ -440,6 +447,11 @@ namespace PixelTuner.ViewModel
 				worker.DoWork += (x, e) =>
 				                 	{
 				                 		Device.WriteFile(data);
+				                 	};
+				worker.RunWorkerCompleted += (x, e) =>
+				                 	{
+				                 		if (e.Error != null)
+				                 			MessageBox.Show(e.Error.Message, Application.Current.MainWindow.Title);
 				                 	};
 
 				worker.RunWorkerAsync();
