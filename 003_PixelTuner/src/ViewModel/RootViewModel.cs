@@ -737,20 +737,32 @@ namespace PixelTuner.ViewModel
 			}
 			if(fileToSave.FilePath != null)
 			{
-			    using (System.Xml.XmlTextWriter sr = new System.Xml.XmlTextWriter(fileToSave.FilePath, Encoding.UTF8))
+			    try
 			    {
-			        sr.Formatting = System.Xml.Formatting.Indented;
-			        _projectSerializer.Serialize(sr, fileToSave);
-			        if (ActiveDocumentChanged != null)
+			        // The project is serialized into memory and the file written only when that is
+			        // complete, so a failure leaves an existing file as it was.
+			        var buffer = new MemoryStream();
+			        using (System.Xml.XmlTextWriter sr = new System.Xml.XmlTextWriter(buffer, Encoding.UTF8))
 			        {
-			            // This event is raised with the same document as both old and new, purely
-			            // to rerun the line-height and image refresh after a save.
-			            ActiveDocumentChanged(this, new DocumentChangedEventArgs(_activeDocument, _activeDocument));
+			            sr.Formatting = System.Xml.Formatting.Indented;
+			            _projectSerializer.Serialize(sr, fileToSave);
 			        }
+			        File.WriteAllBytes(fileToSave.FilePath, buffer.ToArray());
+			    }
+			    catch (Exception)
+			    {
+			        MessageBox.Show((string)Application.Current.TryFindResource("Doc_Save_Error"), Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+			        return;
+			    }
+			    if (ActiveDocumentChanged != null)
+			    {
+			        // This event is raised with the same document as both old and new, purely
+			        // to rerun the line-height and image refresh after a save.
+			        ActiveDocumentChanged(this, new DocumentChangedEventArgs(_activeDocument, _activeDocument));
 			    }
 			    foreach(TimeLineViewModel tm in fileToSave.TimeLines)
 				{
-					// Change flags are cleared only after the serializer returns. If it throws,
+					// Change flags are cleared only after the file is written. If that fails,
 					// the document stays marked as unsaved.
 					tm.IsChanged = false;
 				}
@@ -848,8 +860,9 @@ namespace PixelTuner.ViewModel
 		/// <returns>True if operation succeeded.</returns>
         internal bool Close(FileViewModel fileToClose)
         {
-            // A dirty document prompts Yes, No or Cancel. Cancel keeps the file open and returns
-            // false so the caller can abort, for example when closing the application.
+            // A dirty document prompts Yes, No or Cancel. Cancel, or a Yes whose save does not
+            // complete, keeps the file open and returns false so the caller can abort, for
+            // example when closing the application.
             if (fileToClose.IsDirty)
             {
                 MessageBoxResult res = MessageBox.Show(String.Format((string)Application.Current.TryFindResource("Global_SaveChanges"), fileToClose.FileName),
@@ -861,9 +874,12 @@ namespace PixelTuner.ViewModel
                 }
                 if (res == MessageBoxResult.Yes)
                 {
-                    // If the user cancels the dialog inside Save, the file is still closed, and
-                    // the unsaved changes are lost.
                     Save(fileToClose);
+                    // A cancelled or failed save leaves the document dirty; it then stays open.
+                    if (fileToClose.IsDirty)
+                    {
+                        return false;
+                    }
                 }
             }
 			
