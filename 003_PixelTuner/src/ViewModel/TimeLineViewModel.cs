@@ -304,7 +304,7 @@ namespace PixelTuner.ViewModel
         /// Copies Start and clones each item. Background and IsSelected are not copied. Adding
         /// items sets their Parent to the new track through the collection handler.
         /// </summary>
-        private TimeLineViewModel Clone()
+        internal TimeLineViewModel Clone()
         {
             TimeLineViewModel remTimeLine = new TimeLineViewModel();
             remTimeLine.DefaultTimeInterval = this.DefaultTimeInterval;
@@ -456,7 +456,7 @@ namespace PixelTuner.ViewModel
 
         /// <summary>
         /// Cached hit from the last lookup, so repeated lookups at nearby or later times skip a
-        /// full scan.
+        /// full scan. It is used only while it is still on this track.
         /// </summary>
         TimeLineItemViewModel _lastFoundItem;
 
@@ -467,11 +467,11 @@ namespace PixelTuner.ViewModel
         {
             TimeLineItemViewModel foundedItem = null;
 
-            if (_lastFoundItem != null && _lastFoundItem.StartTime.Value <= timePoint && _lastFoundItem.EndTime.Value > timePoint)
+            if (Items.Contains(_lastFoundItem) && _lastFoundItem.StartTime.Value <= timePoint && _lastFoundItem.EndTime.Value > timePoint)
             {
                 foundedItem = _lastFoundItem;
             }
-            else if (_lastFoundItem != null)
+            else if (Items.Contains(_lastFoundItem))
             {
                 // Scans forward from the cached item. This relies on Items being sorted by start
                 // time.
