@@ -838,7 +838,7 @@ namespace PixelTuner.ViewModel
                             _selectedItems.Remove(item);
                             item.IsSelected = false;
                         }
-                        else
+                        else if (!item.IsSelected)
                         {
                             _selectedItems.Add(item);
                             item.IsSelected = true;
@@ -874,7 +874,7 @@ namespace PixelTuner.ViewModel
             }
 
             // When no items were selected, the selected line itself is copied instead. It is
-            // stored by reference, not cloned.
+            // stored by reference and cloned on each paste.
             if (RootViewModel.This.CopiedItems.Count == 0)
             {
                 TimeLineViewModel timeline = null;
@@ -905,7 +905,7 @@ namespace PixelTuner.ViewModel
                     MessageBox.Show((string)Application.Current.TryFindResource("Global_ImagesHeightMismatch"));
                     return;
                 }
-                TimeLines.Add(RootViewModel.This.CopiedTimeline);
+                TimeLines.Add(RootViewModel.This.CopiedTimeline.Clone());
             }
 
             var selTimeline = SelectedTimeline;
