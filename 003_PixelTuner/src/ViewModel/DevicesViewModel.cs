@@ -60,9 +60,9 @@ namespace PixelTuner.ViewModel
                 // Added before any upload starts, so a unit being flashed is already listed.
                 this.Devices.Add(d);                
             }            
-            // Short-circuit order means the prompt appears only for a PixelDevice in boot mode;
-            // answering No skips the upload.
-            if (pixel != null && pixel.BootMode && ContinueUpdate())
+            // Short-circuit order means the prompt appears only for a PixelDevice in boot mode
+            // whose version (2 or 3) has a bundled firmware; answering No skips the upload.
+            if (pixel != null && pixel.BootMode && (d.DeviceVersion == 2 || d.DeviceVersion == 3) && ContinueUpdate())
             {
                 var res = new StreamResourceInfo();
                 if (d.DeviceVersion == 2)
