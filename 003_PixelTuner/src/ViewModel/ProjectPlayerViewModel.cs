@@ -200,31 +200,31 @@ namespace PixelTuner.ViewModel
 					{
 						var tilingToReturn = TilingConverter50.Last();
 						double tiling50 = tilingToReturn.Value;
-						// The key is clamped to 0..255 first. Example: step 12 at height 60 gives
-						// 0.380, and with a 200-wide image TilingX = 400 / 200 * 0.38 + 0.272 =
-						// 1.032.
-						TilingConverter50.TryGetValue( Math.Max( 0, Math.Min( 255, value ) ), out tiling50 );
+						// The key is clamped to 0..50, the steps the tables hold, so a larger step
+						// takes the last entry. Example: step 12 at height 60 gives 0.380, and with
+						// a 200-wide image TilingX = 400 / 200 * 0.38 + 0.272 = 1.032.
+						TilingConverter50.TryGetValue( Math.Max( 0, Math.Min( 50, value ) ), out tiling50 );
 						Stretching = tiling50;
 					}
 					else if( _displayModel.ActualHeight <= 70 )
 					{
 						var tilingToReturn = TilingConverter65.Last();
 						double tiling65 = tilingToReturn.Value;
-						TilingConverter65.TryGetValue( Math.Max( 0, Math.Min( 255, value ) ), out tiling65 );
+						TilingConverter65.TryGetValue( Math.Max( 0, Math.Min( 50, value ) ), out tiling65 );
 						Stretching = tiling65;
 					}
 					else if( _displayModel.ActualHeight <= 100 )
 					{
 						var tilingToReturn = TilingConverter80.Last();
 						double tiling80 = tilingToReturn.Value;
-						TilingConverter80.TryGetValue( Math.Max( 0, Math.Min( 255, value ) ), out tiling80 );
+						TilingConverter80.TryGetValue( Math.Max( 0, Math.Min( 50, value ) ), out tiling80 );
 						Stretching = tiling80;
 					}
 					else if( _displayModel.ActualHeight <= 200 )
 					{
 						var tilingToReturn = TilingConverter100.Last();
 						double tiling100 = tilingToReturn.Value;
-						TilingConverter100.TryGetValue( Math.Max( 0, Math.Min( 255, value ) ), out tiling100 );
+						TilingConverter100.TryGetValue( Math.Max( 0, Math.Min( 50, value ) ), out tiling100 );
 						Stretching = tiling100;
 					}
 
