@@ -99,14 +99,23 @@ namespace PixelTuner.ViewModel
                 // substring test on the file name without its extension.
                 if (string.IsNullOrEmpty(text) ||
                     (System.IO.Path.GetFileNameWithoutExtension(fsi.Name.ToLower()).Contains(text.ToLower())))
-                using (Image img = System.Drawing.Image.FromFile(fsi.FullName))
+                try
                 {
-                    // Only files whose frame height equals the current line height are kept, which
-                    // keeps the list consistent with the timeline rows.
-                    if (img.Height == Properties.Settings.Default.LineHeight)
+                    using (Image img = System.Drawing.Image.FromFile(fsi.FullName))
                     {
-                        withProperHeight.Add(fsi);
+                        // Only files whose frame height equals the current line height are kept,
+                        // which keeps the list consistent with the timeline rows.
+                        if (img.Height == Properties.Settings.Default.LineHeight)
+                        {
+                            withProperHeight.Add(fsi);
+                        }
                     }
+                }
+                catch (OutOfMemoryException)
+                {
+                    // The still-image loader reports a format it cannot decode, such as a video,
+                    // this way; such a file's height is unknown, so it is listed.
+                    withProperHeight.Add(fsi);
                 }
             }
             files = withProperHeight;
