@@ -202,11 +202,11 @@ namespace PixelTuner.ViewModel
 			get { return _progressMax; }
 			set
 			{
-				// Notifications are raised before the field is assigned, so a listener that reads
-				// the value synchronously still sees the old maximum.
+				// The field is assigned before the notifications, so a listener reads the new
+				// maximum.
+				_progressMax = value;
 				this.RaisePropertyChanged("ProgressMax");
 				this.RaisePropertyChanged("Progress");
-				_progressMax = value;
 			}
 		}
 
@@ -218,9 +218,9 @@ namespace PixelTuner.ViewModel
 			get { return _progressMin; }
 			set
 			{
+				_progressMin = value;
 				this.RaisePropertyChanged("ProgressMin");
 				this.RaisePropertyChanged("Progress");
-				_progressMin = value;
 			}
 		}
 
@@ -248,9 +248,9 @@ namespace PixelTuner.ViewModel
 			get { return _step; }
 			set
 			{
+				_step = value;
 				this.RaisePropertyChanged("Step");
 				this.RaisePropertyChanged("Progress");
-				_step = value;
 			}
 		}
 
@@ -266,12 +266,14 @@ namespace PixelTuner.ViewModel
 		{
 			StreamResourceInfo res = Application.GetResourceStream(new Uri("pack://application:,,,/Files/Flash.bin"));
 			System.Collections.Generic.IList<byte> buffer = StreamHelper.ReadFully(res.Stream);
+			res.Stream.Dispose();
 			// Byte 52 of each bundled image is read as its firmware version and becomes the
 			// threshold that UpdateNeeded compares against.
 			PixelDeviceViewModel.FirmwareFileVersionV2 = buffer[52];
 
 			res = Application.GetResourceStream(new Uri("pack://application:,,,/Files/Flash_v3.bin"));
 			buffer = StreamHelper.ReadFully(res.Stream);
+			res.Stream.Dispose();
 			PixelDeviceViewModel.FirmwareFileVersionV3 = buffer[52];
 		}
 
