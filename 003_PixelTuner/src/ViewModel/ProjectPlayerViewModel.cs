@@ -475,8 +475,13 @@ namespace PixelTuner.ViewModel
 				// image starts at row 50 of 152.
 				graph.DrawImage( srcBitmap, new Point( 0, srcBitmap.Height / 2 ) );
 			}
+			srcBitmap.Dispose();
 			//④Bitmapから変換
-			return ImageHelper.BitmapImageFromBitmap( dstBitmap );
+			// The result is a copy, so the canvas is released once it is made.
+			using( dstBitmap )
+			{
+				return ImageHelper.BitmapImageFromBitmap( dstBitmap );
+			}
 		}
 
 		#endregion
