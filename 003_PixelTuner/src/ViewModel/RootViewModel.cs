@@ -388,7 +388,7 @@ namespace PixelTuner.ViewModel
                     // When deletion fails, the library is rebuilt without removing anything, so
                     // the list matches the disk again.
                     ImagesModel.RefreshImagesCollection(Properties.Settings.Default.LineHeight, "");
-                    System.Console.WriteLine(x.Message);
+                    MessageBox.Show(x.Message, Application.Current.MainWindow.Title);
                 }
             }
         }
