@@ -419,7 +419,7 @@ namespace PixelTuner.ViewModel
 
         private bool CanSaveAs(object parameter)
         {
-            return IsDirty;
+            return true;
         }
 
         private void OnSaveAs(object parameter)
