@@ -59,7 +59,7 @@ namespace PixelTuner.ViewModel
             SoundPlayer = soundEngine;
         }
 
-        void DeviceHelper_DeviceFound(DeviceEventArgs e)
+        internal void DeviceHelper_DeviceFound(DeviceEventArgs e)
         {
             var device = e.Device as PixelDevice;
             if (device != null)
@@ -67,7 +67,7 @@ namespace PixelTuner.ViewModel
             RaisePropertyChanged("MemoryListHeight");
         }
 
-        void DeviceHelper_DeviceLost(DeviceEventArgs e)
+        internal void DeviceHelper_DeviceLost(DeviceEventArgs e)
         {
             RaisePropertyChanged("MemoryListHeight");
             var temp = new List<PixelDeviceViewModel>();

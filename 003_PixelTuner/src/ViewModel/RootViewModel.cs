@@ -885,6 +885,9 @@ namespace PixelTuner.ViewModel
 			
 			FileViewModel oldDoc = _activeDocument;
 			_files.Remove(fileToClose);
+			// A closed document stops handling device events, and the static events no longer hold it.
+			Communication.Service.DeviceHelper.DeviceFound -= fileToClose.DeviceHelper_DeviceFound;
+			Communication.Service.DeviceHelper.DeviceLost -= fileToClose.DeviceHelper_DeviceLost;
 			// The field is assigned directly rather than through the property, so the event below
 			// always fires, even when the closed file was not the active one. The new active
 			// document is the last remaining file, or null when none remain.
