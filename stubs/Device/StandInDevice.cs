@@ -82,6 +82,15 @@ namespace DeviceStandIn
         /// Bytes of line noise (zeros) sent ahead of each reply.
         /// </summary>
         public int NoiseBytes { get; set; }
+        /// <summary>
+        /// A command the device carries out without replying.
+        /// </summary>
+        public byte? SilentOn { get; set; }
+        /// <summary>
+        /// When above zero, each reply goes out in two chunks this many ms apart: up to the first
+        /// data byte, then the rest.
+        /// </summary>
+        public int ChunkPause { get; set; }
 
         /// <summary>
         /// Every frame received so far, whole, in order.
@@ -125,23 +134,26 @@ namespace DeviceStandIn
                     {
                         frame.Add(ReadByte());
                     }
-                    // Only the raw 'R' frame has no closing 0x0D.
-                    if (frame[0] != 'R')
-                    {
-                        frame.Add(ReadByte());
-                    }
+                    frame.Add(ReadByte());
                     lock (_frames)
                     {
                         _frames.Add(frame.ToArray());
                     }
 
                     var answer = Answer(frame[0], frame.GetRange(2, frame[1]).ToArray());
-                    if (answer != null)
+                    if (answer != null && frame[0] != SilentOn)
                     {
                         var reply = new List<byte>(new byte[NoiseBytes]) { frame[0], (byte)answer.Length };
                         reply.AddRange(answer);
-                        _output.Write(reply.ToArray(), 0, reply.Count);
+                        var split = ChunkPause > 0 ? Math.Min(NoiseBytes + 3, reply.Count) : reply.Count;
+                        _output.Write(reply.ToArray(), 0, split);
                         _output.Flush();
+                        if (split < reply.Count)
+                        {
+                            Thread.Sleep(ChunkPause);
+                            _output.Write(reply.ToArray(), split, reply.Count - split);
+                            _output.Flush();
+                        }
                     }
                 }
             }

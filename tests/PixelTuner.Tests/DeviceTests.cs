@@ -198,9 +198,26 @@ namespace PixelTuner.Tests
             _device.Memory = 99;
             var device = new PixelDevice(OpenPort());
 
-            device.WriteFile(new List<byte>(new byte[100]));
+            Assert.Throws<Exception>(() => device.WriteFile(new List<byte>(new byte[100])));
 
             Assert.Empty(Payloads(PixelDeviceCommand.WRITE_BLOCK));
+            Assert.Equal(ConnectionStatus.UploadError, device.Status);
+        }
+
+        [Fact]
+        public void AFailedWriteFailsTheUploadTheFirmwareUpdateAndTheSettings()
+        {
+            _device.SilentOn = (byte)PixelDeviceCommand.WRITE_BLOCK;
+            var device = new PixelDevice(OpenPort());
+            _port.ReadTimeout = 100;
+
+            Assert.Throws<TimeoutException>(() => device.WriteFile(new List<byte>(new byte[10])));
+            Assert.Equal(ConnectionStatus.UploadError, device.Status);
+            Assert.Throws<TimeoutException>(() => DeviceHelper.UpdateFirmware(device, new List<byte>(new byte[10])));
+            Assert.Equal(ConnectionStatus.UploadError, device.Status);
+
+            _device.SilentOn = (byte)PixelDeviceCommand.WRITE_SETTINGS;
+            device.WriteSettings(new List<DeviceFeature> { new DeviceFeature((ushort)DefaultFeature.FadeDownMenu, 5) });
             Assert.Equal(ConnectionStatus.UploadError, device.Status);
         }
 
@@ -234,6 +251,26 @@ namespace PixelTuner.Tests
         }
 
         [Fact]
+        public void SwitchToBootOnASilentDeviceStillWaitsLongForLaterReplies()
+        {
+            _device.SilentOn = (byte)PixelDeviceCommand.SWITCH_TO_BOOT;
+            var device = new PixelDevice(OpenPort());
+            device.SwitchToBoot();
+
+            _device.ChunkPause = 1000;
+            bool bootMode;
+            Assert.Equal("PP2BOOT", device.GetName(out bootMode));
+        }
+
+        [Fact]
+        public void AReplyArrivingInTwoChunksIsReadWhole()
+        {
+            _device.ChunkPause = 200;
+            bool bootMode;
+            Assert.Equal("PP2FW", new PixelDevice(OpenPort()).GetName(out bootMode));
+        }
+
+        [Fact]
         public void SetColorSendsTheLedIndexAndProfileMappedValues()
         {
             var profile = new ColorProfile();
@@ -241,6 +278,7 @@ namespace PixelTuner.Tests
             expected.AddRange(BitConverter.GetBytes(profile.R[255]));
             expected.AddRange(BitConverter.GetBytes(profile.G[128]));
             expected.AddRange(BitConverter.GetBytes(profile.B[0]));
+            expected.Add(0x0D);
 
             new PixelDevice(OpenPort()).SetColor(Color.FromArgb(255, 128, 0), 5);
 

@@ -23,11 +23,11 @@ namespace Communication.Service
             {
                 if (data == null)
                 {
-                    throw new ArgumentNullException("Dispatching bytes array wasn't specified", "data");
+                    throw new ArgumentNullException("data", "Dispatching bytes array wasn't specified");
                 }
                 if (data.Count > PixelDevice.UsualPacketSize)
                 {
-                    throw new ArgumentOutOfRangeException(string.Format("Packet length is over maximum {0}", PixelDevice.UsualPacketSize), "data");
+                    throw new ArgumentOutOfRangeException("data", string.Format("Packet length is over maximum {0}", PixelDevice.UsualPacketSize));
                 }
             }
             if (data != null)
@@ -212,11 +212,11 @@ namespace Communication.Service
                 case PixelDeviceCommand.WRITE_SETTINGS:
                     if (args == null)
                     {
-                        throw new ArgumentNullException("Dispatching bytes array wasn't specified", "args");
+                        throw new ArgumentNullException("args", "Dispatching bytes array wasn't specified");
                     }
                     if (args.Count > UsualPacketSize)
                     {
-                        throw new ArgumentOutOfRangeException(string.Format("Packet length is over maximum {0}", UsualPacketSize), "args");
+                        throw new ArgumentOutOfRangeException("args", string.Format("Packet length is over maximum {0}", UsualPacketSize));
                     }
                     packetList.Add((byte)args.Count);
                     packetList.AddRange(args);
@@ -291,6 +291,8 @@ namespace Communication.Service
                     {
                         Logger.WriteException(e);
                     }
+                    // No info is known after a failed request.
+                    poi = null;
                 }
                 Busy = false;
                 SetStatus(ConnectionStatus.Online);
@@ -327,15 +329,15 @@ namespace Communication.Service
                 try
                 {
                     var request = new PixelDevicePacket(PixelDeviceCommand.WHO_IS_IT);
-                    // This raw frame is 'R', length 7, the LED index, then two bytes for each of
-                    // R, G and B, which makes 7 bytes after the length byte.
-                    var bytes = new List<byte>() { (byte)'R', 0x07, ledIndex };
+                    // The frame is 'R', length 7, the LED index, then two bytes for each of R, G
+                    // and B, which makes 7 bytes after the length byte, then 0x0D.
+                    var bytes = new List<byte>() { ledIndex };
 
                     var profile = new ColorProfile();
                     bytes.AddRange(Map8To12(c, ImagesCollectionItem.ColorComponent.R, profile));
                     bytes.AddRange(Map8To12(c, ImagesCollectionItem.ColorComponent.G, profile));
                     bytes.AddRange(Map8To12(c, ImagesCollectionItem.ColorComponent.B, profile));
-                    request = new PixelDevicePacket(bytes);
+                    request = new PixelDevicePacket((PixelDeviceCommand)'R', bytes);
 
                     DoSession(request);
                 }
@@ -385,9 +387,6 @@ namespace Communication.Service
                         // Command doesn't returns data.
                         Port.ReadTimeout = 500;
                         DoSession(new PixelDevicePacket(PixelDeviceCommand.SWITCH_TO_BOOT));
-                        // The longer timeout is set back only when the session succeeds; after an
-                        // exception the port keeps the 500 ms timeout.
-                        Port.ReadTimeout = 30000;
                     }
                     catch (Exception e)
                     {
@@ -396,6 +395,14 @@ namespace Communication.Service
                             Logger.WriteException(e);
                         }
                     }                
+                    finally
+                    {
+                        // The longer timeout is set back also when no reply came.
+                        if (Port != null)
+                        {
+                            Port.ReadTimeout = 30000;
+                        }
+                    }
                 }   
             }
         }
@@ -449,10 +456,10 @@ namespace Communication.Service
                     if (Logger != null)
                     {
                         Logger.WriteException(e);
-                        // UploadError is only set here when a Logger exists; either way, the
-                        // status is not set back to Online after a failure.
-                        SetStatus(ConnectionStatus.UploadError);
                     }
+                    // A failure leaves UploadError and is passed on to the caller.
+                    SetStatus(ConnectionStatus.UploadError);
+                    throw;
                 }
                 finally
                 {
@@ -470,6 +477,7 @@ namespace Communication.Service
             {
                 Busy = true;
                 SetStatus(ConnectionStatus.Uploading);
+                var isCompleted = false;
                 try
                 {
                     var dataAccumulator = new List<byte>();
@@ -493,6 +501,7 @@ namespace Communication.Service
                     // END_WRITE_FLASH is written straight to the port and no reply is read.
                     var request = new PixelDevicePacket(PixelDeviceCommand.END_WRITE_FLASH).RawData;
                     _port.Write(request.ToArray(), 0, request.Count);
+                    isCompleted = true;
                 }
                 catch (Exception e)
                 {
@@ -500,11 +509,17 @@ namespace Communication.Service
                     {
                         Logger.WriteException(e);
                     }
+                    // A failure leaves UploadError and is passed on to the caller.
+                    SetStatus(ConnectionStatus.UploadError);
+                    throw;
                 }
                 finally
                 {
                     Busy = false;
-                    SetStatus(ConnectionStatus.Online);
+                    if (isCompleted)
+                    {
+                        SetStatus(ConnectionStatus.Online);
+                    }
                 }
             }
         }
@@ -514,6 +529,7 @@ namespace Communication.Service
             {
                 Busy = true;
                 SetStatus(ConnectionStatus.Uploading);
+                var isCompleted = false;
                 try
                 {
                     var dataAccumulator = new List<byte>();
@@ -533,6 +549,7 @@ namespace Communication.Service
                         DoSession(new PixelDevicePacket(PixelDeviceCommand.WRITE_SETTINGS, dataAccumulator));
                         dataAccumulator.Clear();
                     }
+                    isCompleted = true;
                 }
                 catch (Exception e)
                 {
@@ -540,11 +557,16 @@ namespace Communication.Service
                     {
                         Logger.WriteException(e);
                     }
+                    // A failure leaves UploadError.
+                    SetStatus(ConnectionStatus.UploadError);
                 }
                 finally
                 {
                     Busy = false;
-                    SetStatus(ConnectionStatus.Online);
+                    if (isCompleted)
+                    {
+                        SetStatus(ConnectionStatus.Online);
+                    }
                 }
             }
         }

@@ -116,8 +116,8 @@ namespace Communication.Service
 
         #region Update firmware logic.
         /// <summary>
-        /// Exceptions are written to the console and not passed on, so callers cannot tell whether
-        /// the upload failed.
+        /// Exceptions are written to the console and passed on, so callers can tell that the upload
+        /// failed.
         /// </summary>
         public static void UpdateFirmware(PixelDevice pixelDevice, List<byte> binaryData)
         {
@@ -128,6 +128,7 @@ namespace Communication.Service
             catch (Exception e)
             {
                 Console.Write(e);
+                throw;
             }
         }
         #endregion

@@ -158,15 +158,15 @@ namespace Communication.Service
                     try
                     {
                         _port.Close();
-                        // The port is nulled, so a later DoSession fails until a new port is
-                        // assigned.
-                        _port = null;
-                        SetStatus(ConnectionStatus.Offline);
                     }
                     catch
                     {
                         // skip it
                     }
+                    // The port is nulled, even when Close throws, so a later DoSession fails until
+                    // a new port is assigned.
+                    _port = null;
+                    SetStatus(ConnectionStatus.Offline);
                 }
 
             }
@@ -238,10 +238,12 @@ namespace Communication.Service
                             dataBlock = new byte[dataLen];
                             try
                             {
-                                // A single Read may return fewer bytes than asked for, which
-                                // counts as a failed attempt even when the rest is still on its
-                                // way.
-                                readLen = _port.Read(dataBlock, 0, dataLen);
+                                // A single Read may return fewer bytes than asked for, so it is
+                                // repeated until the whole block has arrived.
+                                for (readLen = 0; readLen < dataLen; )
+                                {
+                                    readLen += _port.Read(dataBlock, readLen, dataLen - readLen);
+                                }
                             }
                             catch
                             {
@@ -314,8 +316,8 @@ namespace Communication.Service
             }
             finally
             {
-                // Status returns to Online even after a failure.
-                SetStatus(ConnectionStatus.Online);
+                // Status returns to Online even after a failure, unless the port was disconnected.
+                SetStatus(_port != null ? ConnectionStatus.Online : ConnectionStatus.Offline);
             }
             return deviceName;
         }

@@ -26,7 +26,7 @@ namespace Communication.Service
                 try
                 {
                     // The INFO reply must hold at least ten bytes; a shorter one throws, is
-                    // logged, and leaves the remaining fields at their defaults.
+                    // logged, and no info is returned.
                     List<byte> buffer = DoSession(new PixelDevicePacket(PixelDeviceCommand.INFO)).Data;
 
                     // Bytes 4 and 5 form a big-endian value, e.g. 0x01 0x2C gives 300.
@@ -45,6 +45,7 @@ namespace Communication.Service
                 catch (Exception ex)
                 {
                     if (Logger != null) Logger.WriteException(ex);
+                    info = null;
                 }
                 finally
                 {
