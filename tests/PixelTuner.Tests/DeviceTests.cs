@@ -155,6 +155,54 @@ namespace PixelTuner.Tests
         }
 
         [Fact]
+        public void APortThatGaveNoNameIsProbedAgain()
+        {
+            _device.FirmwareId = "";
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                while (_device.Frames.Count == 0)
+                {
+                    Thread.Sleep(20);
+                }
+                _device.FirmwareId = "PP2FW";
+            });
+
+            DeviceHelper.Devices.Remove(FindThroughDeviceHelper());
+        }
+
+        [Fact]
+        public void APortWithoutADeviceVanishingLosesNoDevice()
+        {
+            var device = FindThroughDeviceHelper();
+            var lost = false;
+            DeviceHelper.DeviceChangedDelegate onLost = e => lost |= e.Device == device;
+            DeviceHelper.DeviceLost += onLost;
+            using (var silent = new StandInDevice { SilentOn = (byte)PixelDeviceCommand.WHO_IS_IT })
+            {
+                try
+                {
+                    DeviceHelper.StartSeeking();
+                    for (int i = 0; i < 100 && silent.Frames.Count == 0; i++)
+                    {
+                        Thread.Sleep(50);
+                    }
+                    // The port vanishes while its probe still waits for a name.
+                    File.Delete(silent.PortName);
+                    Thread.Sleep(1500);
+
+                    Assert.False(lost);
+                    Assert.Contains(device, DeviceHelper.Devices);
+                }
+                finally
+                {
+                    DeviceHelper.StopSeeking();
+                    DeviceHelper.DeviceLost -= onLost;
+                    DeviceHelper.Devices.Remove(device);
+                }
+            }
+        }
+
+        [Fact]
         public void WriteFileSendsTheProjectBinaryInBlocksOfAtMost60()
         {
             var folder = Path.Combine(Path.GetTempPath(), "devicetests-" + Guid.NewGuid().ToString("n"));

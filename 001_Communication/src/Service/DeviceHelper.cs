@@ -83,8 +83,10 @@ namespace Communication.Service
                                 // before it is added and announced.
                                 result.Device.Initialize();
                                 _devices.Add(result.Device);
-                                OnDeviceFound(result.Device);
                             }
+                            // Announced outside the lock: handlers wait for the UI thread, which
+                            // may itself wait for the lock in WriteSettings.
+                            OnDeviceFound(result.Device);
                         }
                     }
                 };
@@ -138,7 +140,12 @@ namespace Communication.Service
         /// </summary>
         public static void WriteSettings(List<DeviceFeature> settings)
         {
-            foreach (var device in _devices)
+            List<PixelDevice> devices;
+            lock (_devices)
+            {
+                devices = _devices.ToList();
+            }
+            foreach (var device in devices)
             {
                 device.WriteSettings(settings);
             }
@@ -181,32 +188,35 @@ namespace Communication.Service
                                 PortList.Remove(portName);
                             }
                         }
-                        // With no devices left there is nothing to match against, so the rest of
-                        // the removed ports are skipped.
-                        if (_devices.Count == 0)
+                        lock (_devices)
                         {
-                            break;
-                        }
-                        // First throws when no device matches; the catch below then raises
-                        // DeviceLost for every device.
-                        device = _devices.First(dev => dev.Port == null || dev.Port.PortName == portName);
-                        var devicesToRemove = new List<PixelDevice>();
-                        // Devices whose port is null are dropped without a DeviceLost event.
-                        foreach (var device1 in _devices)
-                        {
-                            if (device1.Port == null)
+                            // With no devices left there is nothing to match against, so the rest
+                            // of the removed ports are skipped.
+                            if (_devices.Count == 0)
                             {
-                                devicesToRemove.Add(device1);
+                                break;
                             }
-                        }
+                            // A port that held no known device gives null.
+                            device = _devices.FirstOrDefault(dev => dev.Port == null || dev.Port.PortName == portName);
+                            var devicesToRemove = new List<PixelDevice>();
+                            // Devices whose port is null are dropped without a DeviceLost event.
+                            foreach (var device1 in _devices)
+                            {
+                                if (device1.Port == null)
+                                {
+                                    devicesToRemove.Add(device1);
+                                }
+                            }
 
-                        foreach (var d in devicesToRemove)
-                        {
-                            _devices.Remove(d);
+                            foreach (var d in devicesToRemove)
+                            {
+                                _devices.Remove(d);
+                            }
+                            _devices.Remove(device);
                         }
+                        // Announced outside the lock, as DeviceFound is.
                         if (device != null)
                         {
-                            _devices.Remove(device);
                             OnDeviceLost(device);
                         }
                     }
@@ -296,6 +306,16 @@ namespace Communication.Service
                 {
                     result.Device = device;
                 }
+                else
+                {
+                    // No device answered: the port is let go, to be probed again on a later pass.
+                    device.StopWMI();
+                    port.Close();
+                    lock (PortList)
+                    {
+                        PortList.Remove(portName);
+                    }
+                }
             }
             catch (InvalidOperationException)
             {
@@ -309,7 +329,10 @@ namespace Communication.Service
                 }
                 // Removing the port from PortList lets the scan loop probe it again on a later
                 // pass.
-                PortList.Remove(port.PortName);
+                lock (PortList)
+                {
+                    PortList.Remove(port.PortName);
+                }
             }
             catch (Exception)
             {
@@ -320,7 +343,10 @@ namespace Communication.Service
                         port.Close();
                     }
                 }
-                PortList.Remove(port.PortName);
+                lock (PortList)
+                {
+                    PortList.Remove(port.PortName);
+                }
             }
             return result;
         }
