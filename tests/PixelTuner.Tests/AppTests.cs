@@ -58,6 +58,16 @@ namespace PixelTuner.Tests
         }
 
         [Fact]
+        public void ScaledImageDropsPartialCells()
+        {
+            var item = new ConfigurationItem(2, 3, 10);
+
+            item.PointSize = 8;
+
+            Assert.Equal(new Size(3, 2), item.GetScaledImage().Size);
+        }
+
+        [Fact]
         public void MousePaintsAndErasesPoints()
         {
             var item = new ConfigurationItem(10, 20, 8);

@@ -68,10 +68,10 @@ namespace PixelTuner.Drawing
 	        // 80 columns.
 	        Int32 sourceX = 1;
 
-	        while (sourceX < _image.Width)
+	        while (sourceX < bmpScaled.Width * _pointSize)
 	        {
 		        Int32 sourceY = 1;
-		        while (sourceY < _image.Height)
+		        while (sourceY < bmpScaled.Height * _pointSize)
 		        {
 			        bmpScaled.SetPixel(scaledX, scaledY, bmpSource.GetPixel(sourceX, sourceY));
 			        scaledY++;
