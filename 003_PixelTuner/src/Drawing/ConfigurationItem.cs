@@ -96,6 +96,7 @@ namespace PixelTuner.Drawing
 		    var bmpSource = (Bitmap)sourceImage;
 
             int width, height;
+            var oldImage = Image;
 
             if (sourcePicturePrimary)
             {
@@ -135,7 +136,7 @@ namespace PixelTuner.Drawing
             {
                 for (int y = 0; y < sourceImage.Height; y++)
                 {
-                    gr.FillRectangle(new System.Drawing.SolidBrush(bmpSource.GetPixel(x, y)), newX, newY, PointSize, PointSize);
+                    using (var brush = new System.Drawing.SolidBrush(bmpSource.GetPixel(x, y))) gr.FillRectangle(brush, newX, newY, PointSize, PointSize);
                     newY += PointSize;
                 }
 
@@ -146,6 +147,8 @@ namespace PixelTuner.Drawing
 
 		    // The caller's image is disposed here, so the caller must not use it after this call.
 		    sourceImage.Dispose();
+		    // The replaced image is released after drawing, in case it was the source itself.
+		    if (oldImage != null) oldImage.Dispose();
         }
         private void MakeImage()
         {
@@ -154,7 +157,7 @@ namespace PixelTuner.Drawing
 
             // The black fill gives a fresh item a defined starting grid, since a new Bitmap starts
             // out transparent.
-            gr.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.Black), new System.Drawing.Rectangle(0, 0, Image.Width, Image.Height));
+            using (var brush = new System.Drawing.SolidBrush(System.Drawing.Color.Black)) gr.FillRectangle(brush, new System.Drawing.Rectangle(0, 0, Image.Width, Image.Height));
             gr.Dispose();
         }
 
@@ -162,7 +165,10 @@ namespace PixelTuner.Drawing
 	    {
 	        // The bitmap is cloned rather than shared, so later drawing on the copy leaves this
 	        // item's image unchanged.
-	        return new ConfigurationItem(this.PatternLines, this._patternLength, this.PointSize) { Image=(System.Drawing.Image)this.Image.Clone()  };
+	        var clone = new ConfigurationItem(this.PatternLines, this._patternLength, this.PointSize);
+	        clone.Image.Dispose();
+	        clone.Image = (System.Drawing.Image)this.Image.Clone();
+	        return clone;
 	    }
     }
 }
