@@ -132,5 +132,71 @@ namespace PixelTuner.Tests
                 }
             Assert.NotEqual(0, lit);
         }
+
+        /// <summary>
+        /// Shows a text dialog (TextDialog2 when second) for an item of 16 lines.
+        /// </summary>
+        private static Form NewTextDialog(bool second)
+        {
+            var item = new ConfigurationItem(16, 60, 8);
+            var font = new Font(FontFamily.GenericSansSerif, 12);
+            Form dialog = second ? (Form)new TextDialog2(item, font, 6, 16, Color.White) : new TextDialog(item, font, 6, 16, Color.White);
+            dialog.Show();
+            return dialog;
+        }
+
+        /// <summary>
+        /// Sets the height (when above 0), then types each text in turn into the dialog.
+        /// </summary>
+        private static Form Type(Form dialog, int height, params string[] texts)
+        {
+            if (height > 0)
+                ((NumericUpDown)dialog.Controls.Find("boxHeight", true)[0]).Value = height;
+            foreach (var text in texts)
+                dialog.Controls.Find("boxLetters", true)[0].Text = text;
+            return dialog;
+        }
+
+        /// <summary>
+        /// The dialog's canvas as painted; the dialog is disposed.
+        /// </summary>
+        private static Bitmap Canvas(Form dialog)
+        {
+            var canvas = dialog.Controls.Find("boxCanvas", true)[0];
+            var bitmap = new Bitmap(canvas.Width, canvas.Height);
+            canvas.DrawToBitmap(bitmap, new Rectangle(Point.Empty, canvas.Size));
+            dialog.Dispose();
+            return bitmap;
+        }
+
+        /// <summary>
+        /// Presses the place button and returns the dialog's image; the dialog is disposed.
+        /// </summary>
+        private static Bitmap Place(Form dialog)
+        {
+            ((Button)dialog.Controls.Find("boxPlaceButton", true)[0]).PerformClick();
+            var second = dialog as TextDialog2;
+            var text = (Bitmap)(second != null ? second.TextImage : ((TextDialog)dialog).TextImage);
+            dialog.Dispose();
+            return text;
+        }
+
+        private static void AssertSameImage(Bitmap expected, Bitmap actual)
+        {
+            Assert.Equal(expected.Size, actual.Size);
+            for (int x = 0; x < expected.Width; x++)
+                for (int y = 0; y < expected.Height; y++)
+                    Assert.True(expected.GetPixel(x, y) == actual.GetPixel(x, y), "pixel " + x + ", " + y);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EditedTextIsDrawnLikeTypedText(bool second)
+        {
+            // A letter inserted in the middle, and one letter replaced by another.
+            AssertSameImage(Canvas(Type(NewTextDialog(second), 0, "HLi")), Canvas(Type(NewTextDialog(second), 0, "Hi", "HLi")));
+            AssertSameImage(Place(Type(NewTextDialog(second), 0, "i")), Place(Type(NewTextDialog(second), 0, "H", "i")));
+        }
     }
 }

@@ -361,17 +361,17 @@ namespace PixelTuner.Drawing
 
         private void boxString_TextChanged(object sender, EventArgs e)
         {
-            if (boxLetters.Text.Length < _displayedText.Length)
+            if (!boxLetters.Text.StartsWith(_displayedText, StringComparison.Ordinal))
             {
-                // A shorter text forces a full redraw from the start, because position only ever
-                // grows.
+                // A shorter text, or one with characters inserted or replaced, forces a full
+                // redraw from the start, because position only ever grows.
                 position = CursorStartPosition;
                 FillCanvas(Color.Black);
                 DrawText(Graphics.FromImage(_tempImage), boxLetters.Text, PointSize);
             }
             else
             {
-                // Any text not shorter than the last drawn text is treated as an append. Only the
+                // A text that extends the last drawn text is treated as an append. Only the
                 // characters past _displayedText.Length are drawn, continuing from the current
                 // position.
                 string newText = boxLetters.Text.Substring(_displayedText.Length);

@@ -480,9 +480,10 @@ namespace PixelTuner.Drawing
         /// </summary>
         private void boxLetters_TextChanged(object sender, EventArgs e)
         {
-            // Only a shorter text triggers a full redraw. Otherwise the characters past the
-            // previous length are drawn at the current position.
-            if (boxLetters.Text.Length < _displayedText.Length)
+            // Only a text that extends the previous one is drawn as an append: the characters past
+            // the previous length are drawn at the current position. Any other change (shorter,
+            // inserted or replaced characters) triggers a full redraw.
+            if (!boxLetters.Text.StartsWith(_displayedText, StringComparison.Ordinal))
             {
                 position = CursorStartPosition;
                 FillCanvas(Color.Black);
