@@ -198,5 +198,13 @@ namespace PixelTuner.Tests
             AssertSameImage(Canvas(Type(NewTextDialog(second), 0, "HLi")), Canvas(Type(NewTextDialog(second), 0, "Hi", "HLi")));
             AssertSameImage(Place(Type(NewTextDialog(second), 0, "i")), Place(Type(NewTextDialog(second), 0, "H", "i")));
         }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TextPlacedAfterHeightChangeIsDrawnAtNewHeight(bool second)
+        {
+            AssertSameImage(Place(Type(NewTextDialog(second), 20, "H")), Place(Type(Type(NewTextDialog(second), 0, "H"), 20)));
+        }
     }
 }

@@ -279,7 +279,9 @@ namespace PixelTuner.Drawing
 
         /// <summary>
         /// Renders "Q" to find the first row the font inks at this size. Pexelate shifts every
-        /// letter up by that many rows. GraphicsUnit.Pixel makes emSize a size in pixels.
+        /// letter up by that many rows. GraphicsUnit.Pixel makes emSize a size in pixels. The text
+        /// already typed is then redrawn from the start in the new font, so the canvas and the
+        /// position that the place button sizes its image by match it.
         /// </summary>
         private void UpdateFontStyle()
         {
@@ -300,6 +302,9 @@ namespace PixelTuner.Drawing
                 }
             }
             _topCorrection = firstLineIndex;
+            position = CursorStartPosition;
+            FillCanvas(Color.Black);
+            using (Graphics gText = Graphics.FromImage(_tempImage)) DrawText(gText, boxLetters.Text, PointSize);
         }
 
         private void boxCanvas_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)

@@ -404,6 +404,12 @@ namespace PixelTuner.Drawing
             }
 
             _topCorrection = minHeight;            
+
+            // The text already typed is redrawn from the start in the new font and height, so the
+            // canvas and the position that the place button sizes its image by match them.
+            position = CursorStartPosition;
+            FillCanvas(Color.Black);
+            using (Graphics g = Graphics.FromImage(_tempImage)) DrawText(g, boxLetters.Text, PointSize);
         }
 
 
