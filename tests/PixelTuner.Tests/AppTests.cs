@@ -134,13 +134,13 @@ namespace PixelTuner.Tests
         }
 
         /// <summary>
-        /// Shows a text dialog (TextDialog2 when second) for an item of 16 lines.
+        /// Shows a text dialog (TextDialog2 when second) for an item of the given line count.
         /// </summary>
-        private static Form NewTextDialog(bool second)
+        private static Form NewTextDialog(bool second, int lines = 16)
         {
-            var item = new ConfigurationItem(16, 60, 8);
+            var item = new ConfigurationItem(lines, 60, 8);
             var font = new Font(FontFamily.GenericSansSerif, 12);
-            Form dialog = second ? (Form)new TextDialog2(item, font, 6, 16, Color.White) : new TextDialog(item, font, 6, 16, Color.White);
+            Form dialog = second ? (Form)new TextDialog2(item, font, 6, lines, Color.White) : new TextDialog(item, font, 6, lines, Color.White);
             dialog.Show();
             return dialog;
         }
@@ -205,6 +205,22 @@ namespace PixelTuner.Tests
         public void TextPlacedAfterHeightChangeIsDrawnAtNewHeight(bool second)
         {
             AssertSameImage(Place(Type(NewTextDialog(second), 20, "H")), Place(Type(Type(NewTextDialog(second), 0, "H"), 20)));
+        }
+
+        [Theory]
+        [InlineData(false, "-", 16)]
+        [InlineData(true, "-", 16)]
+        [InlineData(false, ".", 50)]
+        [InlineData(true, ".", 50)]
+        public void FlatGlyphIsPlaced(bool second, string glyph, int height)
+        {
+            // At height 16 the dash is two rows high; at height 50 the period lies far below the top.
+            var text = Place(Type(NewTextDialog(second, 60), height, glyph));
+            int lit = 0;
+            for (int x = 0; x < text.Width; x++)
+                for (int y = 0; y < text.Height; y++)
+                    lit += text.GetPixel(x, y).A > 125 ? 1 : 0;
+            Assert.NotEqual(0, lit);
         }
     }
 }

@@ -434,6 +434,7 @@ namespace PixelTuner.Drawing
             #region Trim: define black borders 
             int yTop = b.Width;
             int yBottom = 0;
+            int xRight = 0;
             for (int i1 = 0; i1 < b.Width; i1++)
             {
                 for (int j = 0; j < b.Height; j++)
@@ -445,6 +446,8 @@ namespace PixelTuner.Drawing
                             yTop = j;
                         if (j > yBottom)
                             yBottom = j;
+                        if (i1 > xRight)
+                            xRight = i1;
                     }
                 }
             }
@@ -454,9 +457,10 @@ namespace PixelTuner.Drawing
             int height = (yBottom > yTop) ? yBottom - yTop : 24;
             Rectangle temp = new Rectangle(0, 0, pointSize, pointSize);
             // The scale falls as the font grows: emSize 16 gives 15. With a 12-row glyph and
-            // pointSize 6 the bitmap is 15*12*6 = 1080 pixels wide.
+            // pointSize 6 the bitmap is 15*12*6 = 1080 pixels wide. It is never narrower than the
+            // rightmost inked column after the 25-square shift, so a flat glyph such as a dash fits.
             float coef = 1f / emSize * 240f;
-            Bitmap resultBitmap = new Bitmap((int)coef * height * pointSize, b.Height * (int)pointSize);
+            Bitmap resultBitmap = new Bitmap(Math.Max((int)coef * height, xRight + 26) * pointSize, b.Height * (int)pointSize);
             Graphics resultGraphics = Graphics.FromImage(resultBitmap);
 
             for (int i1 = 0; i1 < b.Width; i1++)
@@ -466,7 +470,7 @@ namespace PixelTuner.Drawing
                     Color c = b.GetPixel(i1, j);
                     if (c.A > 125)
                     {
-                        temp.X = (i1 - yTop + 25) * (int)pointSize;
+                        temp.X = (i1 + 25) * (int)pointSize;
                         // Subtracting _topCorrection moves the font's highest ink row to row 0.
                         // Squares pushed above the bitmap are clipped.
                         temp.Y = (j - _topCorrection) * (int)pointSize;

@@ -573,8 +573,9 @@ namespace PixelTuner.Drawing
             // it.
             int topSourcePosition = b.Width;//set the topmost white pixel
             int bottomSourcePosition = 0;
+            int rightSourcePosition = 0;
             Rectangle drawRect = new Rectangle(0, 0, pointSize, pointSize);
-            //Getting color and upper and bottom bounds
+            //Getting color and upper, bottom and right bounds
             for (int i = 0; i < b.Width; i++) 
             {
                 for (int j = 0; j < b.Height; j++)
@@ -584,6 +585,7 @@ namespace PixelTuner.Drawing
                     {
                         if (j < topSourcePosition) topSourcePosition = j;
                         if (j > bottomSourcePosition) bottomSourcePosition = j;
+                        if (i > rightSourcePosition) rightSourcePosition = i;
                     }
                 }
             }
@@ -592,9 +594,11 @@ namespace PixelTuner.Drawing
             // Fewer than two inked rows, as for a space, fall back to a height of 24.
             int srcHeight = bottomSourcePosition > topSourcePosition ? bottomSourcePosition - topSourcePosition : 24;
             // The cast below truncates only this factor, so em size 14 gives 17. With srcHeight 20
-            // at point size 6, the image is 17 × 20 × 6 = 2040 wide and 1200 high.
+            // at point size 6, the image is 17 × 20 × 6 = 2040 wide and 1200 high. It is never
+            // narrower than the rightmost inked column after the 25-cell shift, so a flat glyph
+            // such as a dash fits.
             float scale = 1 / emSize * 240;
-            Bitmap scaledImage = new Bitmap((int) scale * srcHeight * pointSize, b.Height * pointSize);
+            Bitmap scaledImage = new Bitmap(Math.Max((int) scale * srcHeight, rightSourcePosition + 26) * pointSize, b.Height * pointSize);
             Graphics dr = Graphics.FromImage(scaledImage);          
             for (int i = 0; i < b.Width; i++) 
             {
@@ -604,8 +608,8 @@ namespace PixelTuner.Drawing
                     {
                         // Every inked source pixel becomes one pointSize square in _drawColor, so
                         // antialiasing is dropped. Rows are shifted up by _topCorrection, and
-                        // squares outside the bitmap are clipped.
-                        drawRect.X = (i - topSourcePosition + 25) * pointSize; //25 - shift
+                        // squares above the bitmap are clipped.
+                        drawRect.X = (i + 25) * pointSize; //25 - shift
                         drawRect.Y = (j - _topCorrection) * pointSize;
                         dr.FillRectangle(new SolidBrush(_drawColor), drawRect);
                     }
