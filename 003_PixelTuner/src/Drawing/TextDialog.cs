@@ -136,7 +136,7 @@ namespace PixelTuner.Drawing
                 return;
             }
             Graphics g = Graphics.FromImage(_tempImage);
-            g.FillRectangle(new SolidBrush(Color.Black), _cursorPosition);
+            using (var brush = new SolidBrush(Color.Black)) g.FillRectangle(brush, _cursorPosition);
             boxCanvas.Invalidate(_cursorPosition);
             g.Dispose();
         }
@@ -145,7 +145,8 @@ namespace PixelTuner.Drawing
         {
             // Not stored in _tempImage, so any repaint of the canvas erases it.
             Graphics g = boxCanvas.CreateGraphics();
-            g.FillRectangle(new SolidBrush(GridColorLight), _cursorPosition);
+            using (var brush = new SolidBrush(GridColorLight)) g.FillRectangle(brush, _cursorPosition);
+            g.Dispose();
             _cursorVisible = true;
         }
 
@@ -285,10 +286,12 @@ namespace PixelTuner.Drawing
         /// </summary>
         private void UpdateFontStyle()
         {
+            Font oldFont = _font;
             _font = new Font(boxFontFamily.SelectedItem as FontFamily, emSize, (FontStyle)boxFontType.SelectedItem, GraphicsUnit.Pixel);
+            oldFont.Dispose();
             Bitmap b = new Bitmap(50, 50);
             Graphics g = Graphics.FromImage(b);
-            g.DrawString("Q", _font, new SolidBrush(Color.White), new PointF(0, 0));
+            using (var brush = new SolidBrush(Color.White)) g.DrawString("Q", _font, brush, new PointF(0, 0));
             g.Dispose();
             int firstLineIndex = b.Height;
             for (int i = 0; i < b.Width; i++)
@@ -302,6 +305,7 @@ namespace PixelTuner.Drawing
                 }
             }
             _topCorrection = firstLineIndex;
+            b.Dispose();
             position = CursorStartPosition;
             FillCanvas(Color.Black);
             using (Graphics gText = Graphics.FromImage(_tempImage)) DrawText(gText, boxLetters.Text, PointSize);
@@ -341,7 +345,7 @@ namespace PixelTuner.Drawing
             // Spacing affects every gap, so the whole text is redrawn from the start.
             position = CursorStartPosition;
             FillCanvas(Color.Black);
-            DrawText(Graphics.FromImage(_tempImage), boxLetters.Text, PointSize);
+            using (Graphics g = Graphics.FromImage(_tempImage)) DrawText(g, boxLetters.Text, PointSize);
         }
 
         private void boxHScale_ValueChanged(object sender, EventArgs e)
@@ -372,7 +376,7 @@ namespace PixelTuner.Drawing
                 // redraw from the start, because position only ever grows.
                 position = CursorStartPosition;
                 FillCanvas(Color.Black);
-                DrawText(Graphics.FromImage(_tempImage), boxLetters.Text, PointSize);
+                using (Graphics g = Graphics.FromImage(_tempImage)) DrawText(g, boxLetters.Text, PointSize);
             }
             else
             {
@@ -380,7 +384,7 @@ namespace PixelTuner.Drawing
                 // characters past _displayedText.Length are drawn, continuing from the current
                 // position.
                 string newText = boxLetters.Text.Substring(_displayedText.Length);
-                DrawText(Graphics.FromImage(_tempImage), newText, PointSize);
+                using (Graphics g = Graphics.FromImage(_tempImage)) DrawText(g, newText, PointSize);
             }
         }
 
@@ -405,16 +409,18 @@ namespace PixelTuner.Drawing
         {
             Bitmap b = new Bitmap(200, 200);
             Graphics gLetter = Graphics.FromImage(b);
-            gLetter.DrawString(letter.ToString(),
-                              font,
-                              new SolidBrush(_drawColor),
-                              new PointF(0, 0));
+            using (var brush = new SolidBrush(_drawColor))
+                gLetter.DrawString(letter.ToString(),
+                                  font,
+                                  brush,
+                                  new PointF(0, 0));
             gLetter.Dispose();
 
             float xScale = (float)boxHScale.Value / 100;
             float yScale = (float)boxVScale.Value / 100;
 
             Bitmap b2 = Pexelate(b, pointSize);
+            b.Dispose();
             Rectangle r = FindSourceRect(b2);
             // The width is rounded up to whole squares and always gains one extra square, even on
             // an exact multiple. With pointSize 6, a width of 20 or 18 both become 24.
@@ -426,6 +432,7 @@ namespace PixelTuner.Drawing
                                       new Point(position + r.Width), 
                                       new Point(position, r.Height) },
                         r, GraphicsUnit.Pixel);
+            b2.Dispose();
             return r.Width;
         }
 
@@ -474,8 +481,9 @@ namespace PixelTuner.Drawing
                         // Subtracting _topCorrection moves the font's highest ink row to row 0.
                         // Squares pushed above the bitmap are clipped.
                         temp.Y = (j - _topCorrection) * (int)pointSize;
-                        resultGraphics.FillRectangle(new SolidBrush(_drawColor),
-                                                     temp);
+                        using (var brush = new SolidBrush(_drawColor))
+                            resultGraphics.FillRectangle(brush,
+                                                         temp);
                     }
                 }
             }
@@ -558,7 +566,7 @@ namespace PixelTuner.Drawing
             // The text is redrawn from 0 into _result. The button's DialogResult then closes the
             // dialog.
             position = 0;
-            DrawText(Graphics.FromImage(_result), boxLetters.Text, _targetPointSize);
+            using (Graphics g = Graphics.FromImage(_result)) DrawText(g, boxLetters.Text, _targetPointSize);
         }
 
         #endregion

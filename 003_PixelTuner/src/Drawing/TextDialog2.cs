@@ -212,7 +212,7 @@ namespace PixelTuner.Drawing
             if (_tempImage == null)
                 return;
             Graphics g = Graphics.FromImage(_tempImage);
-            g.FillRectangle(new SolidBrush(Color.Black), _cursorPosition);
+            using (var brush = new SolidBrush(Color.Black)) g.FillRectangle(brush, _cursorPosition);
             boxCanvas.Invalidate(_cursorPosition);
             g.Dispose();
         }
@@ -225,7 +225,8 @@ namespace PixelTuner.Drawing
             // Paints straight onto the panel, so any repaint of this area removes the cursor until
             // the next tick.
             Graphics g = boxCanvas.CreateGraphics();
-            g.FillRectangle(new SolidBrush(GridColorLight), _cursorPosition);
+            using (var brush = new SolidBrush(GridColorLight)) g.FillRectangle(brush, _cursorPosition);
+            g.Dispose();
             _cursorVisible = true;
         }
 
@@ -378,15 +379,17 @@ namespace PixelTuner.Drawing
         private void UpdateFontStyle()
         {
             // GraphicsUnit.Pixel makes emSize a pixel height rather than points.
+            Font oldFont = _font;
             _font = new Font(boxFontFamily.SelectedItem as FontFamily,
                 emSize,
                 (FontStyle)boxFontType.SelectedItem, GraphicsUnit.Pixel);            
+            oldFont.Dispose();
 
             // Renders a sample Q and finds the first row with ink. Pexelate shifts every letter up
             // by that many cells so glyphs start at the top row.
             Bitmap tb = new Bitmap(50, 50);
             Graphics tg = Graphics.FromImage( tb );
-            tg.DrawString("Q", _font, new SolidBrush(Color.White), new PointF(0, 0));
+            using (var brush = new SolidBrush(Color.White)) tg.DrawString("Q", _font, brush, new PointF(0, 0));
             tg.Dispose();
             // If nothing is inked, the correction stays at the bitmap height, 50.
             int minHeight = tb.Height;
@@ -404,6 +407,7 @@ namespace PixelTuner.Drawing
             }
 
             _topCorrection = minHeight;            
+            tb.Dispose();
 
             // The text already typed is redrawn from the start in the new font and height, so the
             // canvas and the position that the place button sizes its image by match them.
@@ -455,7 +459,7 @@ namespace PixelTuner.Drawing
             // start.
             position = CursorStartPosition;
             FillCanvas(Color.Black);
-            DrawText(Graphics.FromImage(_tempImage), boxLetters.Text, PointSize);
+            using (Graphics g = Graphics.FromImage(_tempImage)) DrawText(g, boxLetters.Text, PointSize);
             
         }               
    
@@ -493,13 +497,13 @@ namespace PixelTuner.Drawing
             {
                 position = CursorStartPosition;
                 FillCanvas(Color.Black);
-                DrawText(Graphics.FromImage(_tempImage), boxLetters.Text, PointSize);
+                using (Graphics g = Graphics.FromImage(_tempImage)) DrawText(g, boxLetters.Text, PointSize);
                 return;
             }
             
 
             string textToDraw = boxLetters.Text.Substring(_displayedText.Length);
-            DrawText(Graphics.FromImage(_tempImage), textToDraw, PointSize);
+            using (Graphics g = Graphics.FromImage(_tempImage)) DrawText(g, textToDraw, PointSize);
             }
 
             /// <summary>
@@ -542,13 +546,14 @@ namespace PixelTuner.Drawing
             // Each character is rendered alone at the top left of a 200 by 200 bitmap before being
             // enlarged.
             Graphics bitmapGraphics = Graphics.FromImage(bitmap);
-            bitmapGraphics.DrawString(letter.ToString(), font, new SolidBrush(_drawColor), new PointF(0, 0));
+            using (var brush = new SolidBrush(_drawColor)) bitmapGraphics.DrawString(letter.ToString(), font, brush, new PointF(0, 0));
             bitmapGraphics.Dispose();
 
             float xScale = (float) boxHScale.Value / 100;
             float yScale = (float) boxVScale.Value / 100;
             //Pexelating the letter  & filling graphics area with it
             Bitmap scaled = Pexelate(bitmap, pointSize);
+            bitmap.Dispose();
             Rectangle source = FindSourceRect(scaled);
             // Width is rounded up to whole cells plus one, so an inked width of 40 at point size 6
             // becomes 42.
@@ -557,6 +562,7 @@ namespace PixelTuner.Drawing
             // target.
             g.DrawImage(scaled, new Point[] { new Point(position, 0), new Point(position + source.Width), new Point(position, source.Height) },
                         source, GraphicsUnit.Pixel);
+            scaled.Dispose();
             // The returned width is the horizontal advance in pixels.
             return source.Width;
 
@@ -611,7 +617,7 @@ namespace PixelTuner.Drawing
                         // squares above the bitmap are clipped.
                         drawRect.X = (i + 25) * pointSize; //25 - shift
                         drawRect.Y = (j - _topCorrection) * pointSize;
-                        dr.FillRectangle(new SolidBrush(_drawColor), drawRect);
+                        using (var brush = new SolidBrush(_drawColor)) dr.FillRectangle(brush, drawRect);
                     }
                 }
             }
@@ -708,7 +714,7 @@ namespace PixelTuner.Drawing
             position = 0;
             // Redrawn from x 0 at the target size. The button's DialogResult closes the dialog
             // after this handler runs.
-            DrawText(Graphics.FromImage(_result), boxLetters.Text, _targetPointSize);
+            using (Graphics g = Graphics.FromImage(_result)) DrawText(g, boxLetters.Text, _targetPointSize);
         }
     }
 }
