@@ -249,11 +249,6 @@ namespace Communication.Service
                             {
                                 throw new TimeoutException("Packet data reading timeout.");
                             }
-
-                            if (readLen != dataLen)
-                            {
-                                throw new TimeoutException("Incorrect packet length " + readLen.ToString() + " (expected " + dataLen.ToString() + ")");
-                            }
                         }
                         catch (Exception attemptEx)
                         {

@@ -466,12 +466,16 @@ namespace PixelTuner.ViewModel
         public TimeLineItemViewModel FindItemByTime(DateTime timePoint)
         {
             TimeLineItemViewModel foundedItem = null;
+            if (!Items.Contains(_lastFoundItem))
+            {
+                _lastFoundItem = null;
+            }
 
-            if (Items.Contains(_lastFoundItem) && _lastFoundItem.StartTime.Value <= timePoint && _lastFoundItem.EndTime.Value > timePoint)
+            if (_lastFoundItem != null && _lastFoundItem.StartTime.Value <= timePoint && _lastFoundItem.EndTime.Value > timePoint)
             {
                 foundedItem = _lastFoundItem;
             }
-            else if (Items.Contains(_lastFoundItem))
+            else if (_lastFoundItem != null)
             {
                 // Scans forward from the cached item. This relies on Items being sorted by start
                 // time.
