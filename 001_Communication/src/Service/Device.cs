@@ -270,20 +270,20 @@ namespace Communication.Service
             {
                 Busy = true;
                 SetStatus(ConnectionStatus.Downloading);
-                var poi = new PixelDeviceInfo();
+                var info = new PixelDeviceInfo();
                 try
                 {
                     var response = DoSession(new PixelDevicePacket(PixelDeviceCommand.INFO)).Data;
                     var energyLevel = (response[4] << 8) | (response[5]);
-                    poi.PlatformVersion = response[0];
-                    poi.EnergyLevel = energyLevel;
-                    poi.BootVersion = response[1];
-                    poi.FirmwareVersion = response[2];
-                    poi.LedsTotal = response[3];
+                    info.PlatformVersion = response[0];
+                    info.EnergyLevel = energyLevel;
+                    info.BootVersion = response[1];
+                    info.FirmwareVersion = response[2];
+                    info.LedsTotal = response[3];
                     // The bytes are reversed because BitConverter reads little-endian on the
                     // platforms .NET Framework runs on.
                     var arr = new byte[] { response[9], response[8], response[7], response[6] };
-                    poi.MaxMemory = BitConverter.ToUInt32(arr, 0);
+                    info.MaxMemory = BitConverter.ToUInt32(arr, 0);
                 }
                 catch (Exception e)
                 {
@@ -292,11 +292,11 @@ namespace Communication.Service
                         Logger.WriteException(e);
                     }
                     // No info is known after a failed request.
-                    poi = null;
+                    info = null;
                 }
                 Busy = false;
                 SetStatus(ConnectionStatus.Online);
-                return poi;
+                return info;
             }
         }
         public override string GetName(out bool bootMode)

@@ -18,13 +18,13 @@ namespace Communication.Service
         #region private
         protected SerialPort _port;
         private string _portName;
-        ManagementEventWatcher w;
+        ManagementEventWatcher _usbWatcher;
 
         public void StopWMI()
         {
-            if (w != null)
+            if (_usbWatcher != null)
             {
-                w.Stop();
+                _usbWatcher.Stop();
             }
         }
         #endregion
@@ -130,18 +130,18 @@ namespace Communication.Service
                     WithinInterval = new TimeSpan(0, 0, 3),
                     Condition = @"TargetInstance ISA 'Win32_USBControllerdevice'"
                 };
-                w = new ManagementEventWatcher(ms, query);
-                w.EventArrived += new EventArrivedEventHandler(USBRemoved);
-                w.Start();
+                _usbWatcher = new ManagementEventWatcher(ms, query);
+                _usbWatcher.EventArrived += new EventArrivedEventHandler(USBRemoved);
+                _usbWatcher.Start();
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
                 // If setup fails, the watcher is stopped and the device keeps working without
                 // unplug detection.
-                if (w != null)
+                if (_usbWatcher != null)
                 {
-                    w.Stop();
+                    _usbWatcher.Stop();
                 }
             }
         }

@@ -30,9 +30,9 @@ namespace Communication.Service
                     List<byte> buffer = DoSession(new PixelDevicePacket(PixelDeviceCommand.INFO)).Data;
 
                     // Bytes 4 and 5 form a big-endian value, e.g. 0x01 0x2C gives 300.
-                    int e = (buffer[4] << 8) | buffer[5];
+                    int energyLevel = (buffer[4] << 8) | buffer[5];
                     info.PlatformVersion = buffer[0];
-                    info.EnergyLevel = e;
+                    info.EnergyLevel = energyLevel;
                     info.BootVersion = buffer[1];
                     info.FirmwareVersion = buffer[2];
                     info.LedsTotal = buffer[3];
