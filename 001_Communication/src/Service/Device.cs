@@ -385,7 +385,7 @@ namespace Communication.Service
                     try
                     {
                         // Command doesn't returns data.
-                        Port.ReadTimeout = 500;
+                        Port.ReadTimeout = (int)PixelDeviceTimeout.Short;
                         DoSession(new PixelDevicePacket(PixelDeviceCommand.SWITCH_TO_BOOT));
                     }
                     catch (Exception e)
@@ -400,7 +400,7 @@ namespace Communication.Service
                         // The longer timeout is set back also when no reply came.
                         if (Port != null)
                         {
-                            Port.ReadTimeout = 30000;
+                            Port.ReadTimeout = (int)PixelDeviceTimeout.Long;
                         }
                     }
                 }   
@@ -538,7 +538,7 @@ namespace Communication.Service
                         dataAccumulator.AddRange(setting.GetBytes());
                         // Settings are kept whole, so a block can grow past 60 bytes;
                         // WRITE_SETTINGS packets are not checked against the 60-byte limit.
-                        if (dataAccumulator.Count >= 60)
+                        if (dataAccumulator.Count >= UsualPacketSize)
                         {
                             DoSession(new PixelDevicePacket(PixelDeviceCommand.WRITE_SETTINGS, dataAccumulator));
                             dataAccumulator.Clear();
