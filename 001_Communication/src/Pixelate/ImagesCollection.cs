@@ -10,7 +10,7 @@ namespace Communication.Pixelate
         /// A fresh random key per collection stands in for items with no path, so at most one
         /// path-less item is kept.
         /// </summary>
-        private Guid emptyFileName = System.Guid.NewGuid();
+        private Guid emptyFileName = Guid.NewGuid();
         public ImagesCollection(List<ImagesCollectionItem> descriptors)
         {
             _descriptors = new Dictionary<string, ImagesCollectionItem>();

@@ -222,26 +222,26 @@ namespace Communication.Service
                     packetList.AddRange(args);
                     break;
                 case PixelDeviceCommand.END_WRITE_FLASH:
-                    packetList.Add((byte)0);
+                    packetList.Add(0);
                     break;
                 case PixelDeviceCommand.WRITE_IFLASH_MODE:
-                    packetList.Add((byte)0);
+                    packetList.Add(0);
                     break;
                 case PixelDeviceCommand.INFO:
-                    packetList.Add((byte)0);
+                    packetList.Add(0);
                     break;
                 case PixelDeviceCommand.SWITCH_TO_BOOT:
-                    packetList.Add((byte)0);
+                    packetList.Add(0);
                     break;
                 case PixelDeviceCommand.END_WRITE_DATA:
-                    packetList.Add((byte)0);
+                    packetList.Add(0);
                     break;
                 case PixelDeviceCommand.WRITE_IDATA_MODE:
                     packetList.Add((byte)args.Count);
                     packetList.AddRange(args);
                     break;
                 case PixelDeviceCommand.WHO_IS_IT:
-                    packetList.Add((byte)0);
+                    packetList.Add(0);
                     break;
                 default:
                     break;
@@ -328,7 +328,6 @@ namespace Communication.Service
                 Busy = true;
                 try
                 {
-                    var request = new PixelDevicePacket(PixelDeviceCommand.WHO_IS_IT);
                     // The frame is 'R', length 7, the LED index, then two bytes for each of R, G
                     // and B, which makes 7 bytes after the length byte, then 0x0D.
                     var bytes = new List<byte>() { ledIndex };
@@ -337,7 +336,7 @@ namespace Communication.Service
                     bytes.AddRange(Map8To12(c, ImagesCollectionItem.ColorComponent.R, profile));
                     bytes.AddRange(Map8To12(c, ImagesCollectionItem.ColorComponent.G, profile));
                     bytes.AddRange(Map8To12(c, ImagesCollectionItem.ColorComponent.B, profile));
-                    request = new PixelDevicePacket((PixelDeviceCommand)'R', bytes);
+                    var request = new PixelDevicePacket((PixelDeviceCommand)'R', bytes);
 
                     DoSession(request);
                 }

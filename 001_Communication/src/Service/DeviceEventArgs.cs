@@ -20,12 +20,12 @@ namespace Communication.Service
     /// </summary>
     public class DeviceSessionEventArgs : DeviceEventArgs
     {
-        public System.Collections.Generic.List<byte> Data { get; private set; }
+        public List<byte> Data { get; private set; }
 
         /// <summary>
         /// The list is stored, not copied, so later changes made by the sender show through.
         /// </summary>
-        public DeviceSessionEventArgs(DeviceBase d, System.Collections.Generic.List<byte> data)
+        public DeviceSessionEventArgs(DeviceBase d, List<byte> data)
             : base(d)
         {
             Data = data;

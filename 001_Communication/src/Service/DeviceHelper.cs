@@ -162,9 +162,9 @@ namespace Communication.Service
             {
                 var newList = SerialPort.GetPortNames();
                 // Add new
-                var appended = new List<string>();
+                List<string> appended;
                 // Remove old.
-                var removed = new List<string>();
+                List<string> removed;
 
                 lock (PortList)
                 {
