@@ -300,8 +300,8 @@ namespace Communication.Service
                     }
                 }
                 // Get device name.
-                bool whatever;
-                var name = device.GetName(out whatever);
+                bool bootMode;
+                var name = device.GetName(out bootMode);
                 if (!string.IsNullOrEmpty(name))
                 {
                     result.Device = device;
