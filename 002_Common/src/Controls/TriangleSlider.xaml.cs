@@ -38,7 +38,7 @@ namespace Common.Controls
             {
                 // Inverse of the setter: with the numbers above, Value 5 gives 50. This uses the
                 // set Width and Height, not the rendered size.
-                return (double)(Value * ((Width - Height) / (MaxValue - MinValue)));
+                return Value * ((Width - Height) / (MaxValue - MinValue));
             }
             set
             {
