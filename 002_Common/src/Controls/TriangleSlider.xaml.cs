@@ -44,12 +44,11 @@ namespace Common.Controls
             {
                 // An X below MinValue leaves Value unchanged.
                 if (value < MinValue) return;
-                double c = value;
                 // Maps a pixel position to a value over a track Width - Height long. Example:
                 // Width 110, Height 10, range 0 to 10 gives 10 px per unit, so a click at X 47
                 // gives Round(4.7) = 5. Math.Round rounds halves to even, so 4.5 becomes 4. An X
                 // past the track's end gives MaxValue.
-                Value = Math.Min(MaxValue, (int)Math.Round((MaxValue - MinValue) * (c / (this.Width - this.Height))));
+                Value = Math.Min(MaxValue, (int)Math.Round((MaxValue - MinValue) * (value / (this.Width - this.Height))));
                 RaisePropertyChanged("Coordinate");
             }
         }
