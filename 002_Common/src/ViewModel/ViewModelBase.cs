@@ -1,7 +1,4 @@
 using System.ComponentModel;
-using System.Linq.Expressions;
-using System.Runtime.CompilerServices;
-using System.Windows.Threading;
 
 namespace Common.ViewModel
 {
