@@ -31,7 +31,7 @@ namespace PixelTuner
 
             this.DataContext = this;
 
-            this.Closing += new CancelEventHandler(this.SplitItemWindow_Closing);
+            this.Closing += new CancelEventHandler(this.RepeatItemWindow_Closing);
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace PixelTuner
         /// not cancelled on a rejected count, so callers should check Stretching as well as the
         /// dialog result.
         /// </summary>
-        private void SplitItemWindow_Closing(object sender, CancelEventArgs e)
+        private void RepeatItemWindow_Closing(object sender, CancelEventArgs e)
         {
             if (this.DialogResult == true)
             {

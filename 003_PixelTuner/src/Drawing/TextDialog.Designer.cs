@@ -89,7 +89,7 @@ namespace PixelTuner.Drawing
             this.boxLetters.Name = "boxLetters";
             this.boxLetters.Size = new System.Drawing.Size(252, 20);
             this.boxLetters.TabIndex = 0;
-            this.boxLetters.TextChanged += new System.EventHandler(this.boxString_TextChanged);
+            this.boxLetters.TextChanged += new System.EventHandler(this.boxLetters_TextChanged);
             // 
             // label3
             // 

@@ -368,7 +368,7 @@ namespace PixelTuner.Drawing
             boxLetters.Select();
         }
 
-        private void boxString_TextChanged(object sender, EventArgs e)
+        private void boxLetters_TextChanged(object sender, EventArgs e)
         {
             if (!boxLetters.Text.StartsWith(_displayedText, StringComparison.Ordinal))
             {
