@@ -419,20 +419,20 @@ namespace PixelTuner.Drawing
             float xScale = (float)boxHScale.Value / 100;
             float yScale = (float)boxVScale.Value / 100;
 
-            Bitmap b2 = Pexelate(b, pointSize);
+            Bitmap scaled = Pexelate(b, pointSize);
             b.Dispose();
-            Rectangle r = FindSourceRect(b2);
+            Rectangle r = FindSourceRect(scaled);
             // The width is rounded up to whole squares and always gains one extra square, even on
             // an exact multiple. With pointSize 6, a width of 20 or 18 both become 24.
             r = new Rectangle(r.X, r.Y, 
                               (r.Width / pointSize + 1) * pointSize,
                               r.Height);
-            g.DrawImage(b2, 
+            g.DrawImage(scaled, 
                         new Point[] { new Point(position, 0), 
                                       new Point(position + r.Width), 
                                       new Point(position, r.Height) },
                         r, GraphicsUnit.Pixel);
-            b2.Dispose();
+            scaled.Dispose();
             return r.Width;
         }
 
@@ -442,19 +442,19 @@ namespace PixelTuner.Drawing
             int yTop = b.Width;
             int yBottom = 0;
             int xRight = 0;
-            for (int i1 = 0; i1 < b.Width; i1++)
+            for (int i = 0; i < b.Width; i++)
             {
                 for (int j = 0; j < b.Height; j++)
                 {
-                    Color c = b.GetPixel(i1, j);
+                    Color c = b.GetPixel(i, j);
                     if (c.A > 125)
                     {
                         if (j < yTop)
                             yTop = j;
                         if (j > yBottom)
                             yBottom = j;
-                        if (i1 > xRight)
-                            xRight = i1;
+                        if (i > xRight)
+                            xRight = i;
                     }
                 }
             }
@@ -462,7 +462,7 @@ namespace PixelTuner.Drawing
 
             // A blank or single-row glyph has no usable height, so 24 is used instead.
             int height = (yBottom > yTop) ? yBottom - yTop : 24;
-            Rectangle temp = new Rectangle(0, 0, pointSize, pointSize);
+            Rectangle drawRect = new Rectangle(0, 0, pointSize, pointSize);
             // The scale falls as the font grows: emSize 16 gives 15. With a 12-row glyph and
             // pointSize 6 the bitmap is 15*12*6 = 1080 pixels wide. It is never narrower than the
             // rightmost inked column after the 25-square shift, so a flat glyph such as a dash fits.
@@ -470,20 +470,20 @@ namespace PixelTuner.Drawing
             Bitmap resultBitmap = new Bitmap(Math.Max((int)coef * height, xRight + 26) * pointSize, b.Height * (int)pointSize);
             Graphics resultGraphics = Graphics.FromImage(resultBitmap);
 
-            for (int i1 = 0; i1 < b.Width; i1++)
+            for (int i = 0; i < b.Width; i++)
             {
                 for (int j = 0; j < b.Height; j++)
                 {
-                    Color c = b.GetPixel(i1, j);
+                    Color c = b.GetPixel(i, j);
                     if (c.A > 125)
                     {
-                        temp.X = (i1 + 25) * (int)pointSize;
+                        drawRect.X = (i + 25) * (int)pointSize;
                         // Subtracting _topCorrection moves the font's highest ink row to row 0.
                         // Squares pushed above the bitmap are clipped.
-                        temp.Y = (j - _topCorrection) * (int)pointSize;
+                        drawRect.Y = (j - _topCorrection) * (int)pointSize;
                         using (var brush = new SolidBrush(_drawColor))
                             resultGraphics.FillRectangle(brush,
-                                                         temp);
+                                                         drawRect);
                     }
                 }
             }

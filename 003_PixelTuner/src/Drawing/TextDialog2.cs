@@ -392,21 +392,21 @@ namespace PixelTuner.Drawing
             using (var brush = new SolidBrush(Color.White)) tg.DrawString("Q", _font, brush, new PointF(0, 0));
             tg.Dispose();
             // If nothing is inked, the correction stays at the bitmap height, 50.
-            int minHeight = tb.Height;
+            int firstLineIndex = tb.Height;
 
             for (int x = 0; x < tb.Width; x++)
             {
                 for (int y = 0; y < tb.Height; y++)
                 {
                     // Alpha above 125 counts as ink, so faint antialiased edges are ignored.
-                    if (tb.GetPixel(x, y).A > 125 && y < minHeight)
+                    if (tb.GetPixel(x, y).A > 125 && y < firstLineIndex)
                     {
-                        minHeight = y;
+                        firstLineIndex = y;
                     }
                 }
             }
 
-            _topCorrection = minHeight;            
+            _topCorrection = firstLineIndex;            
             tb.Dispose();
 
             // The text already typed is redrawn from the start in the new font and height, so the
