@@ -203,12 +203,12 @@ namespace PixelTuner.Import
         private void boxOK_Click(object sender, RoutedEventArgs e)
         {
             // The top of pagesNext is the page on screen, whichever step that is.
-            IPicturePage prev = pagesNext.Peek() as IPicturePage;
+            IPicturePage currentPage = pagesNext.Peek() as IPicturePage;
 
             // Commits edits that were made but not yet applied, so they are in the returned image.
-            prev.ApplyChanges();
+            currentPage.ApplyChanges();
 
-            _resultImage = (BitmapImage)prev.Result;
+            _resultImage = (BitmapImage)currentPage.Result;
 
             this.DialogResult = true;
 

@@ -122,9 +122,9 @@ namespace PixelTuner.ViewModel
             _images.Clear();
             foreach (FileInfo file in result)
             {
-                var timeLine = new TimeLineItemViewModel(file);
+                var item = new TimeLineItemViewModel(file);
                 if ((file.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden)
-                    _images.Add(timeLine);
+                    _images.Add(item);
             }
         }
 
@@ -169,9 +169,9 @@ namespace PixelTuner.ViewModel
                 
             foreach (FileInfo file in result)
             {
-                var timeLine = new TimeLineItemViewModel(file);
+                var item = new TimeLineItemViewModel(file);
                 if((file.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden)
-                    _images.Add(timeLine);
+                    _images.Add(item);
             }
             // Runs after the delete, so the rescan no longer sees the removed file.
             ApplyFilter(_lastFilter);

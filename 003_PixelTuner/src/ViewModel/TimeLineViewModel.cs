@@ -306,14 +306,14 @@ namespace PixelTuner.ViewModel
         /// </summary>
         internal TimeLineViewModel Clone()
         {
-            TimeLineViewModel remTimeLine = new TimeLineViewModel();
-            remTimeLine.DefaultTimeInterval = this.DefaultTimeInterval;
-            remTimeLine.Start = this.Start;
+            TimeLineViewModel clone = new TimeLineViewModel();
+            clone.DefaultTimeInterval = this.DefaultTimeInterval;
+            clone.Start = this.Start;
             foreach (ITimeLineDataItem item in this.Items)
             {
-                remTimeLine.Items.Add((ITimeLineDataItem)(item as TimeLineItemViewModel).Clone());
+                clone.Items.Add((ITimeLineDataItem)(item as TimeLineItemViewModel).Clone());
             }
-            return remTimeLine;
+            return clone;
         }
 
 

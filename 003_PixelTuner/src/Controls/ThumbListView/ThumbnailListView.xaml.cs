@@ -60,7 +60,7 @@ namespace PixelTuner.Controls.ThumbListView
 				{
 					// The target name is chosen before the dialog opens, so it is based on the
 					// files that exist at that moment.
-					string testFileName = GenerateFileName(dir, fileName);
+					string targetFileName = GenerateFileName(dir, fileName);
 					// Invoke blocks the worker until the dialog closes, so the dropped files are
 					// offered one after another and never at the same time.
 					Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -70,7 +70,7 @@ namespace PixelTuner.Controls.ThumbListView
 						if (win.ShowDialog() == true)
 						{
 							image = Common.Imaging.ImageHelper.BitmapImageToBitmap<System.Windows.Media.Imaging.BmpBitmapEncoder>(win.ResultImage);
-							Common.Imaging.ImageHelper.SaveBmp(testFileName, image);
+							Common.Imaging.ImageHelper.SaveBmp(targetFileName, image);
 						}
 					}));
 				}
@@ -339,8 +339,8 @@ namespace PixelTuner.Controls.ThumbListView
 
 					if (dlgSaveAs.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 					{
-						Bitmap bmp2 = ImageHelper.BitmapImageToBitmap<System.Windows.Media.Imaging.BmpBitmapEncoder>(win.ResultImage);
-						ImageHelper.SaveBmp(dlgSaveAs.FileName, bmp2);
+						Bitmap image = ImageHelper.BitmapImageToBitmap<System.Windows.Media.Imaging.BmpBitmapEncoder>(win.ResultImage);
+						ImageHelper.SaveBmp(dlgSaveAs.FileName, image);
 					}
 					RootViewModel.This.ImagesModel.RefreshImagesCollection();
 				}
