@@ -82,7 +82,7 @@ namespace PixelTuner.Drawing
 		        scaledY = 0;
 		        sourceX += _pointSize;
 	        }
-	        return (Image)bmpScaled;
+	        return bmpScaled;
         }
 
 	    public void SetScaledImage(Image sourceImage, Boolean sourcePicturePrimary = false)

@@ -467,7 +467,7 @@ namespace PixelTuner.Drawing
             // pointSize 6 the bitmap is 15*12*6 = 1080 pixels wide. It is never narrower than the
             // rightmost inked column after the 25-square shift, so a flat glyph such as a dash fits.
             float coef = 1f / emSize * 240f;
-            Bitmap resultBitmap = new Bitmap(Math.Max((int)coef * height, xRight + 26) * pointSize, b.Height * (int)pointSize);
+            Bitmap resultBitmap = new Bitmap(Math.Max((int)coef * height, xRight + 26) * pointSize, b.Height * pointSize);
             Graphics resultGraphics = Graphics.FromImage(resultBitmap);
 
             for (int i = 0; i < b.Width; i++)
@@ -477,10 +477,10 @@ namespace PixelTuner.Drawing
                     Color c = b.GetPixel(i, j);
                     if (c.A > 125)
                     {
-                        drawRect.X = (i + 25) * (int)pointSize;
+                        drawRect.X = (i + 25) * pointSize;
                         // Subtracting _topCorrection moves the font's highest ink row to row 0.
                         // Squares pushed above the bitmap are clipped.
-                        drawRect.Y = (j - _topCorrection) * (int)pointSize;
+                        drawRect.Y = (j - _topCorrection) * pointSize;
                         using (var brush = new SolidBrush(_drawColor))
                             resultGraphics.FillRectangle(brush,
                                                          drawRect);

@@ -168,13 +168,13 @@ namespace PixelTuner.Import
 
         private void boxBrightnessSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            ApplyBrightnessContrast((int)boxBrightnessSlider.Value, (double)boxContrastSlider.Value);
+            ApplyBrightnessContrast((int)boxBrightnessSlider.Value, boxContrastSlider.Value);
             UpdatePreview();
         }
 
         private void boxContrastSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            ApplyBrightnessContrast((int)boxBrightnessSlider.Value, (double)boxContrastSlider.Value);
+            ApplyBrightnessContrast((int)boxBrightnessSlider.Value, boxContrastSlider.Value);
             UpdatePreview();
         }
 
@@ -186,7 +186,7 @@ namespace PixelTuner.Import
         {
             if (!IsBrightnessContrastDefault())
             {
-                ApplyBrightnessContrast((int)boxBrightnessSlider.Value, (double)boxContrastSlider.Value);
+                ApplyBrightnessContrast((int)boxBrightnessSlider.Value, boxContrastSlider.Value);
                 HistoryNew("Brightness/Contrast");
                 ResetBrightnessControls();
             }
@@ -199,7 +199,7 @@ namespace PixelTuner.Import
         private void boxCancelBC_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             ResetBrightnessControls();
-            ApplyBrightnessContrast((int)boxBrightnessSlider.Value, (double)boxContrastSlider.Value);
+            ApplyBrightnessContrast((int)boxBrightnessSlider.Value, boxContrastSlider.Value);
             UpdatePreview();
         }
 
@@ -237,7 +237,7 @@ namespace PixelTuner.Import
                 // The saturation and value sliders run from -100 to 100 and are scaled to -1.0 to
                 // 1.0, so 50 gives 0.5. Hue is passed as a whole number from its -180 to 180
                 // slider.
-                _processor.ApplyHsbCorrection((int)boxColorHue.Value, (double)(boxColorSaturation.Value / 100), (double)(boxColorValue.Value / 100));
+                _processor.ApplyHsbCorrection((int)boxColorHue.Value, boxColorSaturation.Value / 100, boxColorValue.Value / 100);
             }
         }
 

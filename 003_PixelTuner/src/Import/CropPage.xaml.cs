@@ -192,7 +192,7 @@ namespace PixelTuner.Import
 		{
 			_lastMousePosition = e.GetPosition((IInputElement)sender);
 			_isMouseMoves = true;
-			Mouse.Capture((IInputElement)boxImage, CaptureMode.Element);
+			Mouse.Capture(boxImage, CaptureMode.Element);
 
 		}
 

@@ -513,7 +513,7 @@ namespace PixelTuner.ViewModel
 
             // A path passed as parameter, for example when a document is reopened, is loaded
             // without a dialog and leaves AudioPath unchanged.
-            if ((parameter as string) is string && File.Exists((string)parameter))
+            if (parameter is string && File.Exists((string)parameter))
             {
                 selectedFile = (string)parameter;
                 ((NAudioEngine)SoundPlayer).OpenFile(selectedFile);
@@ -666,10 +666,10 @@ namespace PixelTuner.ViewModel
             // EvaluateBinarySize and GetBinaryPresentation build the same project file and
             // collection, so the size estimate matches the produced binary only while both keep
             // the same settings.
-            var file = this.CreateProjectFile(descriptors, (byte)targetHeight, out colorDepth, Properties.Settings.Default.CollapseGaps);
+            var file = this.CreateProjectFile(descriptors, targetHeight, out colorDepth, Properties.Settings.Default.CollapseGaps);
             var collection = new ImagesCollection(descriptors);
 
-            return file.GetBinarySize(collection, (byte)targetHeight);
+            return file.GetBinarySize(collection, targetHeight);
         }
 
         public List<byte> GetBinaryPresentation(int targetHeight)

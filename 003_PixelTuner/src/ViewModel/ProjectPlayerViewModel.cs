@@ -31,7 +31,7 @@ namespace PixelTuner.ViewModel
 				_image = FormatImage( value );
 				// Example: a formatted image 200 units wide with Stretching 1 gives 400 / 200 * 1
 				// = 2, which the TilingX setter stores as 2.272.
-				TilingX = 400 / (double)_image.Width * Stretching;
+				TilingX = 400 / _image.Width * Stretching;
 				RaisePropertyChanged( "Image" );
 			}
 		}
@@ -168,7 +168,7 @@ namespace PixelTuner.ViewModel
 				_stretching = value;
 				RaisePropertyChanged( "Stretching" );
 				// An image must already be assigned, since its width is read here.
-				TilingX = 400 / (double)_image.Width * Stretching;
+				TilingX = 400 / _image.Width * Stretching;
 			}
 		}
 		private double _opacity = 1.0;
@@ -462,7 +462,7 @@ namespace PixelTuner.ViewModel
 		private BitmapImage FormatImage( BitmapImage value )
 		{
 			//①Image上下反転処理
-			BitmapSource src = new TransformedBitmap( value as BitmapSource, new System.Windows.Media.RotateTransform( 180 ) );
+			BitmapSource src = new TransformedBitmap( value, new System.Windows.Media.RotateTransform( 180 ) );
 			//②BItmap変換
 			Bitmap srcBitmap = ImageHelper.BitmapImageToBitmap<BmpBitmapEncoder>( src );
 			//③Graphicsクラスを作成して、その上でimageを描画し、描ける場所を二つの足元に作成

@@ -221,7 +221,7 @@ namespace PixelTuner.Controls.ThumbListView
 				}
 				else
 				{
-					originalSource = (DependencyObject)VisualTreeHelper.GetParent(originalSource);
+					originalSource = VisualTreeHelper.GetParent(originalSource);
 				}
 			}
 		}
