@@ -538,14 +538,12 @@ namespace PixelTuner.Drawing
             // rightBorder is the distance of the rightmost ink from the right edge, counted from
             // 1. If ink spans columns 12..29 of a 100-wide image, left is 12, right is 71 and the
             // width is 17.
-            Rectangle result = new Rectangle(leftBorder, 0, b.Width - leftBorder - rightBorder, height);
-            return result;
+            return new Rectangle(leftBorder, 0, b.Width - leftBorder - rightBorder, height);
         }
 
         private Rectangle CalcDestinationRect(Bitmap b, Rectangle sourceRect, int position, int pointSize, float xScale, float yScale)
         {
-            Rectangle dest = new Rectangle(position, 0, (int)((sourceRect.Width) * pointSize * xScale), (int)(sourceRect.Height * pointSize * yScale));
-            return dest;
+            return new Rectangle(position, 0, (int)((sourceRect.Width) * pointSize * xScale), (int)(sourceRect.Height * pointSize * yScale));
         }
 
         private void TextDialog_Click(object sender, EventArgs e)

@@ -683,15 +683,13 @@ namespace PixelTuner.Drawing
 
             // With ink in columns 30 to 59 of a 2040-wide image, xRight is 1981 and the width is
             // 29.
-            Rectangle result = new Rectangle(xLeft, 0, b.Width - xLeft - xRight, b.Height);
-            return result;
+            return new Rectangle(xLeft, 0, b.Width - xLeft - xRight, b.Height);
         }
 
         private Rectangle CalcDestinationRect(Bitmap b, Rectangle sourceRect, int position, int pointSize, float xScale, float yScale)
         {   
 
-            Rectangle destinationRect = new Rectangle(position, 0, (int)(sourceRect.Width*pointSize*xScale), (int)(sourceRect.Height*pointSize*yScale));
-            return destinationRect;
+            return new Rectangle(position, 0, (int)(sourceRect.Width*pointSize*xScale), (int)(sourceRect.Height*pointSize*yScale));
         }
 
 

@@ -554,8 +554,7 @@ namespace PixelTuner.ViewModel
 
         private void OnPlayAudio(object parameter)
         {
-            var player = ((NAudioEngine)SoundPlayer);
-            player.Play();
+            ((NAudioEngine)SoundPlayer).Play();
         }
 
         #endregion
@@ -678,11 +677,10 @@ namespace PixelTuner.ViewModel
             ColorDepth colorDepth;
             var descriptors = new List<ImagesCollectionItem>();
 
-            var file = this.CreateProjectFile(descriptors, (byte)targetHeight, out colorDepth, Properties.Settings.Default.CollapseGaps);
+            var file = this.CreateProjectFile(descriptors, height, out colorDepth, Properties.Settings.Default.CollapseGaps);
             var collection = new ImagesCollection(descriptors);
 
-            var bin = file.GetBinary(collection, height);
-            return bin;
+            return file.GetBinary(collection, height);
         }
 
         private PixelProjectFile CreateProjectFile(List<ImagesCollectionItem> descriptors, byte targetHeight, out ColorDepth depth, bool collapseGaps = true)

@@ -198,8 +198,7 @@ namespace PixelTuner.ViewModel
 					// 80 and 100 tables; taller items leave Stretching unchanged.
 					if( _displayModel.ActualHeight <= 50 )
 					{
-						var tilingToReturn = TilingConverter50.Last();
-						double tiling50 = tilingToReturn.Value;
+						double tiling50;
 						// The key is clamped to 0..50, the steps the tables hold, so a larger step
 						// takes the last entry. Example: step 12 at height 60 gives 0.380, and with
 						// a 200-wide image TilingX = 400 / 200 * 0.38 + 0.272 = 1.032.
@@ -208,22 +207,19 @@ namespace PixelTuner.ViewModel
 					}
 					else if( _displayModel.ActualHeight <= 70 )
 					{
-						var tilingToReturn = TilingConverter65.Last();
-						double tiling65 = tilingToReturn.Value;
+						double tiling65;
 						TilingConverter65.TryGetValue( Math.Max( 0, Math.Min( 50, value ) ), out tiling65 );
 						Stretching = tiling65;
 					}
 					else if( _displayModel.ActualHeight <= 100 )
 					{
-						var tilingToReturn = TilingConverter80.Last();
-						double tiling80 = tilingToReturn.Value;
+						double tiling80;
 						TilingConverter80.TryGetValue( Math.Max( 0, Math.Min( 50, value ) ), out tiling80 );
 						Stretching = tiling80;
 					}
 					else if( _displayModel.ActualHeight <= 200 )
 					{
-						var tilingToReturn = TilingConverter100.Last();
-						double tiling100 = tilingToReturn.Value;
+						double tiling100;
 						TilingConverter100.TryGetValue( Math.Max( 0, Math.Min( 50, value ) ), out tiling100 );
 						Stretching = tiling100;
 					}

@@ -98,12 +98,11 @@ namespace PixelTuner.Controls.ThumbListView
 		/// </summary>
 		private static string GenerateFileName(string baseDirectory, string dropFileName)
 		{
-			string testFileName = "";
 			string fileNameWithExt = Path.GetFileNameWithoutExtension(dropFileName);
 
 			fileNameWithExt += ".bmp";
 
-			testFileName = Path.Combine(baseDirectory, fileNameWithExt);
+			string testFileName = Path.Combine(baseDirectory, fileNameWithExt);
 			string firstFileName = testFileName;
 
 			int counter = 0;
