@@ -123,7 +123,7 @@ namespace PixelTuner {
             get { return string.Format((string) Application.Current.TryFindResource("Menu_Settings_Defaults_TurnOffAfter"), _fadeDownMenuAfter); }
         }
 
-        private int _compression = 1; //Medium
+        private int _compression = (int)ColorDepth.Medium;
 
         public int Compression {
             get { return _compression; }

@@ -10,7 +10,7 @@ namespace PixelTuner.Drawing
     public partial class TextDialog2 : Form
     {
         /// <summary>
-        /// The width of the text cursor in TextForm
+        /// Pixels between the end of the text and the text cursor; also the inset of a marked square
         /// </summary>
         private const int _cursorDelta = 1;
 
@@ -116,7 +116,7 @@ namespace PixelTuner.Drawing
         //the position of the cursor in 
         Rectangle _cursorPosition = new Rectangle
         { 
-            X = 1, Y = 0, Width = 2, Height = 40
+            X = _cursorDelta, Y = 0, Width = 2, Height = 40
         };
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace PixelTuner.Drawing
             InitControls();
 
             //cursor position
-            _cursorPosition = new Rectangle(CursorStartPosition + 1, 0, 2, (int)boxHeight.Value * PointSize);
+            _cursorPosition = new Rectangle(CursorStartPosition + _cursorDelta, 0, 2, (int)boxHeight.Value * PointSize);
             position = CursorStartPosition;
 
             //init control states
@@ -521,7 +521,7 @@ namespace PixelTuner.Drawing
             {
                 position += DrawLetter(g, text[i], _font, targetPointSize,
                     (int)boxHeight.Value, position) + (int)boxSpacing.Value * targetPointSize; //spacing            
-                _cursorPosition = new Rectangle(position + 1, _cursorPosition.Y, _cursorPosition.Width, _cursorPosition.Height);
+                _cursorPosition = new Rectangle(position + _cursorDelta, _cursorPosition.Y, _cursorPosition.Width, _cursorPosition.Height);
             }
             
             // Records the full text, not just the drawn part, so the next change is measured
