@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Threading;
 
 using PixelTunerAutoupdater;
 
@@ -13,9 +11,7 @@ using System.IO;
 using WPFSoundVisualizationLib;
 using System.Threading;
 using PixelTuner.ViewModel;
-using Common;
 
-using Communication;
 using Communication.Service;
 
 namespace PixelTuner {

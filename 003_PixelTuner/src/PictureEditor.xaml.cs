@@ -1,8 +1,6 @@
 using PixelTuner.Drawing;
-using PixelTuner.Properties;
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.ComponentModel;
 
 namespace PixelTuner

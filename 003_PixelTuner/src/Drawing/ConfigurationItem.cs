@@ -1,10 +1,6 @@
 using System;
 using System.Drawing;
-using System.Drawing.Text;
-using Color = System.Drawing.Color;
 using Image = System.Drawing.Image;
-using PointF = System.Drawing.PointF;
-using Rectangle = System.Drawing.Rectangle;
 
 namespace PixelTuner.Drawing
 {

@@ -4,10 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
-using System.Windows.Threading;
-using System.Windows.Media.Effects;
-using Common.Controls;
 using Common.Imaging;
 
 using PixelTuner.ViewModel;

@@ -1,8 +1,5 @@
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using System.Windows.Media.Effects;
-using Common.Imaging;
 
 namespace PixelTuner.Import
 {

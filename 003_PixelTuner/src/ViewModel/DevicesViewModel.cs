@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Communication.Service;
 using Common.Collections;
-using Common;
 using System.Windows;
 using System.Windows.Resources;
 

@@ -1,14 +1,9 @@
 using System.IO;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
-using System.Windows;
-using System.IO.Ports;
-using System.Windows.Forms;
 using Workspace;
 using System;
 using Path = System.IO.Path;
-using System.Windows.Controls;
 
 namespace PixelTuner.ViewModel
 {

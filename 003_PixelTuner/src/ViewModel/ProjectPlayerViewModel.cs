@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Media.Imaging;
 using Common.Imaging;
-using Common.ViewModel;
-using PixelTuner.Properties;
 
 namespace PixelTuner.ViewModel
 {

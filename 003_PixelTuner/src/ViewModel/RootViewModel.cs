@@ -10,8 +10,6 @@ using System.Xml.Serialization;
 using Common.Controls;
 using Common.ViewModel;
 using Microsoft.Win32;
-using System.Xml;
-using System.Windows.Shell;
 using System.Text;
 using System.Reflection;
 using PixelTuner.Properties;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Controls;
-using Common;
 using System.Windows.Input;
 using Common.Collections;
 using System.Collections.ObjectModel;

@@ -1,6 +1,3 @@
-using System.Windows.Forms.Integration;
-using System.Windows.Controls;
-using Common.ViewModel;
 namespace PixelTuner.ViewModel
 {
 	/// <summary>Tool基底クラスです。</summary>

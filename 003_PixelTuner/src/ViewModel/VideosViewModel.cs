@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Common.Controls;
 using System.IO;
 using System.Windows;
 using System.Drawing;

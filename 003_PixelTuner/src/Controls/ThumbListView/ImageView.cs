@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 
 
 namespace PixelTuner.Controls.ThumbListView
